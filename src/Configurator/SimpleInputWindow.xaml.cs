@@ -1,0 +1,31 @@
+using System.Windows;
+using System.Windows.Controls;
+using BrideBex;
+using System.Data.SqlClient;
+using Configurator;
+
+
+namespace Configurator
+{
+    public partial class SimpleInputWindow : Window
+    {
+
+        public string Input { get; set; }
+        /// <summary>
+        /// Input starts out as the instruction text. The window is its own DataContext, so XAML
+        /// bindings resolve against Input.
+        /// </summary>
+        public SimpleInputWindow(string instruction)
+        {
+            InitializeComponent();
+            this.DataContext = this;
+            Input = instruction;
+
+        }
+
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
