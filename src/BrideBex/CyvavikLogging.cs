@@ -4,17 +4,6 @@ using System.IO;
 
 namespace BrideBex
 {
-    /// <summary>
-    /// Written to the log by name through ToString.
-    /// </summary>
-    public enum LogEventSeverity
-    {
-        Info,
-        Warning,
-        Error,
-        Crash
-    }
-
     // Convenience logging class to open the file and dispose (flush) automatically.
     // For use with "using(logname.LogEvent(...)){...}" statements. 
     // Note: ONLY use this in a using statement! When logging only a few events, it is advisable
