@@ -307,9 +307,9 @@ namespace BrideBex.BatchMRNLookup
             Guid id;
             foreach (ExcelCell cell in worksheet.Columns[CyvavikCaseIDColumnIndex].Cells)
             {
-                if (Guid.TryParse((string)cell.Value, out id) && !cyvavikCaseIDs.Rows.Contains(cell.Value))
+                if (Guid.TryParse((string)cell.Value, out id) && !cyvavikCaseIDs.Rows.Contains(id))
                 {
-                    cyvavikCaseIDs.Rows.Add(cell.Value);
+                    cyvavikCaseIDs.Rows.Add(id);
                 }                
             }
         }
