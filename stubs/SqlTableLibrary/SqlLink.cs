@@ -1,6 +1,6 @@
 // Replacement for SqlTableLibrary.SqlLink (not the original library): merges a DataTable's rows into
 // the SQL Server table named by its TableName, updating rows whose primary key exists and inserting
-// the rest. The primary key is read from the server.
+// the rest. The primary key is read from the server. A TableName "schema.table" names a table of that schema.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -31,10 +31,10 @@ namespace SqlTableLibrary
 			using ( var command = new SqlCommand( "SELECT c.name FROM sys.indexes i " +
 				"JOIN sys.index_columns ic ON ic.object_id = i.object_id AND ic.index_id = i.index_id " +
 				"JOIN sys.columns c ON c.object_id = ic.object_id AND c.column_id = ic.column_id " +
-				"WHERE i.is_primary_key = 1 AND i.object_id = OBJECT_ID(QUOTENAME(@table)) ORDER BY ic.key_ordinal",
+				"WHERE i.is_primary_key = 1 AND i.object_id = OBJECT_ID(@table) ORDER BY ic.key_ordinal",
 				_connection, _transaction ) )
 			{
-				command.Parameters.AddWithValue( "@table", table.TableName );
+				command.Parameters.AddWithValue( "@table", QuoteTableName( table.TableName ) );
 				using ( var reader = command.ExecuteReader() )
 				{
 					while ( reader.Read() )
@@ -47,7 +47,7 @@ namespace SqlTableLibrary
 			// Parameter @pN holds column N of the DataTable.
 			var columns = table.Columns.Cast<DataColumn>().ToList();
 			Func<string, string> param = name => "@p" + table.Columns.IndexOf( name );
-			string target = Quote( table.TableName );
+			string target = QuoteTableName( table.TableName );
 			string where = string.Join( " AND ", keys.Select( k => Quote( k ) + " = " + param( k ) ) );
 			string set = string.Join( ", ", columns.Where( c => !keys.Contains( c.ColumnName, StringComparer.OrdinalIgnoreCase ) )
 				.Select( c => Quote( c.ColumnName ) + " = " + param( c.ColumnName ) ) );
@@ -65,6 +65,11 @@ namespace SqlTableLibrary
 					command.ExecuteNonQuery();
 				}
 			}
+		}
+
+		private static string QuoteTableName( string name )
+		{
+			return string.Join( ".", name.Split( '.' ).Select( Quote ) );
 		}
 
 		private static string Quote( string name )
