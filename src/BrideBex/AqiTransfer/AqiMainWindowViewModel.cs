@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using BrideBex.ConnectionManagement;
-using BrideBex.CyvavikMenu;
 using BrideBex.Properties;
 using Rebex.Net;
 using System.Windows;

@@ -11,6 +11,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Security;
 using System.Text;
+using Field = BrideBex.BRINS.Field;
 
 namespace BrideBex.TransferApp {
     public static class BriServiceConfiguration {

@@ -2,7 +2,6 @@ using CareEvolution.Configuration;
 using CareEvolution.Encryption;
 using BrideBex.Helpers;
 using BrideBex.TransferApp.Models;
-using Spicy.Database;
 using Spicy.Standardization;
 using Spicy.Standardization.Configuration;
 using Spicy.RecordLinking;

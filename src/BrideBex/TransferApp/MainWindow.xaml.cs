@@ -3,7 +3,6 @@ using BrideBex.ConnectionManagement;
 using BrideBex.Helpers;
 using BrideBex.Properties;
 using BrideBex.TransferApp.Models;
-using Spicy.Database;
 using Spicy.Standardization;
 using SqlTableLibrary;
 using System;

@@ -4,7 +4,6 @@ using BrideBex.TransferApp.Models;
 using SharedTransferObjects;
 using Spicy;
 using Spicy.Primitives;
-using Spicy.RecordLinking.Fellegi_Sunter;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -304,7 +303,7 @@ namespace BrideBex.TransferApp
                     }
 
                     // This runs for every selection except New.
-                    if (args.selectivity != SelectionType.New)
+                    if (args.selectivity != SelectionType.NewOnly)
                     {
                         using (var clearCmd = dbConnection.CreateCommand())
                         {
