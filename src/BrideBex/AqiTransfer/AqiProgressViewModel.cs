@@ -295,8 +295,9 @@ namespace BrideBex.AqiTransfer
             catch(Exception ex)
             {
                 // Exceptions are logged and not rethrown here, so RunWorkerCompleted sees no
-                // Error.
+                // Error; the status marks the failure instead.
                 CyvavikLogging.LogEvent("AQI Transfer encountered catastrophic failure", LogEventSeverity.Error, ex, LogFileName);
+                ExtractionStatus = AqiExtractionStatus.FatalError;
             }          
         }
 
@@ -309,11 +310,11 @@ namespace BrideBex.AqiTransfer
 
         private void AqiExtraction_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Error == null)
+            if (e.Error == null && ExtractionStatus != AqiExtractionStatus.FatalError)
             {
                 ExtractionStatus = AqiExtractionStatus.Complete;
             }
-            else
+            else if (e.Error != null)
             {
                 ExtractionStatus = AqiExtractionStatus.FatalError;
                 CyvavikLogging.LogEvent("AQI extract encountered a fatal error", LogEventSeverity.Error, e.Error, LogFileName);

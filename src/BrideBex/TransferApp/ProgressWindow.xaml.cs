@@ -237,7 +237,7 @@ namespace BrideBex.TransferApp
             catch (Exception Ex)
             {
                 logList.Add(new logItem(
-                    "Error Type: Critical Error (Locations)\n"
+                    "Error Type: Critical Error (Validation)\n"
                     + Ex.Message + "\n" + Ex.ToString() + "\n" + Ex.StackTrace, LogEventSeverity.Error
                 ));
 
@@ -279,7 +279,7 @@ namespace BrideBex.TransferApp
             catch (Exception Ex)
             {
                 logList.Add(new logItem(
-                    "Error Type: Critical Error (Locations)\n"
+                    "Error Type: Critical Error (Staff)\n"
                     + Ex.Message + "\n" + Ex.ToString() + "\n" + Ex.StackTrace, LogEventSeverity.Error
                 ));
 
@@ -311,7 +311,7 @@ namespace BrideBex.TransferApp
             catch (Exception Ex)
             {
                 logList.Add(new logItem(
-                    "Error Type: Critical Error (Locations)\n"
+                    "Error Type: Critical Error (Manifest)\n"
                     + Ex.Message + "\n" + Ex.ToString() + "\n" + Ex.StackTrace, LogEventSeverity.Error
                 ));
 
