@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using BrideBex;
 using System.Configuration;
 using BrideBex.ConnectionManagement;
-using BrideBex.SqlTable;
 
 namespace Configurator
 {

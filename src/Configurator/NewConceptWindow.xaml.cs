@@ -27,7 +27,6 @@ namespace Configurator
         public NewConceptWindow(Model model, CyvavikConcept concept, string selectedConceptType)
         {
             InitializeComponent();
-            this.DataContext = this;
             _model = model;
             _concept = concept;
             ApplyChanges = false;
@@ -63,6 +62,8 @@ namespace Configurator
                     _conceptTypes.Add(conceptType);
                 }
             }
+            // Set last: these properties raise no change notification, so bindings must read them filled.
+            this.DataContext = this;
         }
 
         //concept already exists

@@ -18,8 +18,8 @@ namespace Configurator
         public SimpleInputWindow(string instruction)
         {
             InitializeComponent();
-            this.DataContext = this;
             Input = instruction;
+            this.DataContext = this;
 
         }
 
