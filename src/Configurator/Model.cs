@@ -1321,9 +1321,9 @@ namespace Configurator
             {
                 moveInto["Source_Table"] = sourceTable;
                 // Source_Table and AIMS_Detail_Concept_ID are key columns for Outcomes, so both
-                // must be set before Add. -1 is the same placeholder InsertIntoCurrentMapping
-                // uses.
-                moveInto["AIMS_Detail_Concept_ID"] = -1;
+                // must be set before Add. The detail ID is -1, the same placeholder
+                // InsertIntoCurrentMapping uses, unless the source table is iopdatadetails.
+                moveInto["AIMS_Detail_Concept_ID"] = detailConceptID;
                 moveInto["Centricity_Case_Linked"] = 1;
             }
 
