@@ -92,6 +92,7 @@ namespace BrideBex
                     }
                     if (mainRoles.IsCyvavikExporter) {
                         this.CyvavikTransfer.IsEnabled = true;
+                        this.AqiTransfer.IsEnabled = true;
                         this.PhiScrubber.IsEnabled = true;
                         this.ProviderContacts.IsEnabled = true;
                         this.QiDashboard.IsEnabled = true;
@@ -120,6 +121,7 @@ namespace BrideBex
                         this.PhiScrubber.IsEnabled = true;
                         this.ContentSync.IsEnabled = true;
                         this.CyvavikTransfer.IsEnabled = true;
+                        this.AqiTransfer.IsEnabled = true;
                         this.DataDiagnostics.IsEnabled = true;
                         this.CaseValidation.IsEnabled = true;
                         this.NsqipImport.IsEnabled = true;
@@ -134,6 +136,7 @@ namespace BrideBex
                     }
                     if (mainRoles.IsCyvavikExporterRestricted) {
                         this.CyvavikTransfer.IsEnabled = true;
+                        this.AqiTransfer.IsEnabled = true;
                     }
                     // Determine if variable mapping should be available
                     if (m_configType == CyvavikConfigConnectionType.LegacyEpic) {
@@ -241,7 +244,7 @@ namespace BrideBex
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
 		private void CreateWindowWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-			if (e.Result == null || e.Error != null) {
+			if (e.Error != null || e.Result == null) {
 				// Failure path: the wait cursor and the lock are reset so the launcher accepts
 				// clicks again.
 				MessageBox.Show("There was an issue opening the selected utility.");
