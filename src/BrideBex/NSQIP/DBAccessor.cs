@@ -104,7 +104,7 @@ namespace BrideBex.NSQIP
         /// sent: "C:\in\cases.xlsx" gives "cases.xlsx". With no backslash, LastIndexOf returns -1
         /// and the whole string is kept.
         /// </summary>
-        public static void InsertData(string siteID, string caseID, string filePath, string columnName, string columnDescription, string value, string valueDescription, int? rowNum = null)
+        public static void InsertData(string siteID, string caseID, string filePath, string columnName, string columnDescription, string value, string valueDescription = null, int? rowNum = null)
         {
             using (var conn = new System.Data.SqlClient.SqlConnection(ConnectionString))
             {
@@ -117,7 +117,7 @@ namespace BrideBex.NSQIP
                 comm.Parameters.AddWithValue("Document_Base_Name", filePath.Substring(filePath.LastIndexOf('\\') + 1));
                 comm.Parameters.AddWithValue("Column_Name", columnName);
                 comm.Parameters.AddWithValue("Value", value);
-                comm.Parameters.AddWithValue("Row_Num", rowNum);
+                comm.Parameters.AddWithValue("Row_Num", (object)rowNum ?? DBNull.Value);
                 // Null descriptions are sent as DBNull.Value so they are written as SQL NULL.
                 if (columnDescription != null)
                     comm.Parameters.AddWithValue("Column_Description", columnDescription);
@@ -288,7 +288,7 @@ WHERE CYVAVIK_Patient_ID IN (SELECT CYVAVIK_Patient_ID FROM @NewlyMatchedPatient
         /// Creates the log row identified by logID. UpdateLog later completes the same row, so the
         /// same Guid must be passed to both. Null arguments are stored as NULL.
         /// </summary>
-        public static void Log(string filePath, decimal? CyvavikRegistryDocumentID, Guid logID, bool? error, string message)
+        public static void Log(string filePath, decimal? CyvavikRegistryDocumentID, Guid logID, bool? error = null, string message = null)
         {
             using (var conn = new System.Data.SqlClient.SqlConnection(ConnectionString))
             {

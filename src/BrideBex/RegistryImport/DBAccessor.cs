@@ -191,9 +191,8 @@ namespace BrideBex.RegistryImport
             ObservableCollection<ImportLogStatus> log = new ObservableCollection<ImportLogStatus>();
             while (reader.Read())
             {
-                // Only a NULL Error counts as "Success". Any stored value, including false, is
-                // shown as "Error".
-                string status = reader.IsDBNull(reader.GetOrdinal("Error")) ? "Success" : "Error";
+                // A NULL or false Error counts as "Success"; only true is shown as "Error".
+                string status = reader.IsDBNull(reader.GetOrdinal("Error")) || !(bool)reader["Error"] ? "Success" : "Error";
                 log.Add(new ImportLogStatus((DateTime)reader["Start_DT"], (string)reader["Document_Location"], status, (string)reader["Message"]));
             }
             return log;

@@ -1,8 +1,4 @@
 using BrideBex.ConnectionManagement;
-using BrideBex.TransferApp;
-using SharedTransferObjects;
-using Spicy;
-using Spicy.RecordLinking.Fellegi_Sunter;
 using System.Windows;
 
 namespace BrideBex.STS

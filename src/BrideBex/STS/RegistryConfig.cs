@@ -1,6 +1,4 @@
 using BrideBex.ConnectionManagement;
-using Spicy;
-using Spicy.Primitives;
 using System;
 using System.Collections.Generic;
 using System.Data;
