@@ -42,6 +42,8 @@ namespace BrideBex.STS
             this.useExternalFile = useExternalFile;
             this.externalFilePath = externalFilePath;
             this.dbAccessor = new DBAccessor((int)registryType, connection.BuildConnectionString(), MainDocument, DateOfServiceColumn, siteId);
+            // Keeps the percentage defined while the definitions synchronize.
+            TotalRows = 1;
             ContentSync();
         }
 
@@ -98,7 +100,6 @@ namespace BrideBex.STS
                     {
                         e.Cancel = true;
                         dbAccessor.UpdateLog(path, documentId, logId, false, "Process was cancelled while importing the " + documentName + " file.");
-                        CurrentStep = "Cancelled";
                         return false;
                     }
 
