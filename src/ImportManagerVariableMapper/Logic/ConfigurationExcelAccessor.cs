@@ -3,12 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GemBox.Spreadsheet;
-using Spicy.Common;
 using System.Data;
-using Spicy.Containers;
 using System.Windows;
 using System.ServiceModel;
-using Spicy.ApiClient;
 
 namespace ImportManagerVariableMapper.Logic
 {

@@ -1,7 +1,7 @@
 using ImportManagerVariableMapper.Data;
 using ImportManagerVariableMapper.Logic;
 using BrideBex.Properties;
-using Spicy;
+using MappingType = ImportManagerVariableMapper.Data.MappingType;
 using System;
 using System.Collections.Generic;
 using System.Data;
