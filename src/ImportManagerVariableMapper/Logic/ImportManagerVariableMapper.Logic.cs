@@ -61,12 +61,12 @@ namespace ImportManagerVariableMapper.Logic
             _searchAliases.Add(new KeyValuePair<string, string>("bair hugger", "convective warmer"));
             _searchAliases.Add(new KeyValuePair<string, string>("forced air warmer", "convective warmer"));
             _searchAliases.Add(new KeyValuePair<string, string>("fhr", "fetal heart rate"));
-            _searchAliases.Add(new KeyValuePair<string, string>("cpb", "cardioplumonary bypass"));
+            _searchAliases.Add(new KeyValuePair<string, string>("cpb", "cardiopulmonary bypass"));
             _searchAliases.Add(new KeyValuePair<string, string>("hr", "heart rate"));
             _searchAliases.Add(new KeyValuePair<string, string>("rr", "respiratory rate"));
             _searchAliases.Add(new KeyValuePair<string, string>("egd", "esophagogastroduodenoscopy"));
             _searchAliases.Add(new KeyValuePair<string, string>("o2", "oxygen"));
-            _searchAliases.Add(new KeyValuePair<string, string>("nmb", "neuromusclar blockade"));
+            _searchAliases.Add(new KeyValuePair<string, string>("nmb", "neuromuscular blockade"));
             _searchAliases.Add(new KeyValuePair<string, string>("ponv", "nausea"));
             _searchAliases.Add(new KeyValuePair<string, string>("ponv", "vomit"));
             _searchAliases.Add(new KeyValuePair<string, string>("vomit", "emesis"));

@@ -602,6 +602,7 @@ namespace ImportManagerVariableMapper.Views
             this._searchEngine = new VariableSearchEngine(sourceVariables, cyvavikConcepts, searchAliases, searchExclusions);
 
             // Re-filter the screen
+            FilterSourceVariables();
             FilterCyvavikConcepts();
         }
 
@@ -621,6 +622,7 @@ namespace ImportManagerVariableMapper.Views
 
             // Update the organization selection collection
             RaisePropertyChanged("DisplayedOrganizations");
+            RaisePropertyChanged("MultipleOrganizationsAvailable");
             RaisePropertyChanged("SelectedOrganization");
         }
 
@@ -699,6 +701,9 @@ namespace ImportManagerVariableMapper.Views
         public SourceVariable FindNextVariable()
         {
             int index = this.DisplayedVariables.FindIndex(x => x == this.SelectedFirstVariable);
+            // A selection that is not displayed would make the loop below run forever, and an empty list would divide by zero.
+            if (index == -1)
+                return this.DisplayedVariables.FirstOrDefault(x => x.MappedAs == this._configAccessor.UnmappedConcept);
             // This starts after the current variable, wraps at the end, and returns the first
             // displayed variable still mapped as UnmappedConcept. When the current variable is in
             // the list, reaching it again ends the loop with null.
