@@ -816,6 +816,8 @@ namespace DeID_App
                 // keeps selection 2. The validation above is skipped on this path.
                 if (caseSelection != 2)
                     caseSelection = 1;
+                else
+                    cyvavikID = specificCase.Text;
 
                 isPaused = false;
             }
@@ -1031,12 +1033,12 @@ namespace DeID_App
                     }
 
 
-                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, testCyvavikIdTextbox.Text, ref resultString);
+                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, testCyvavikIdTextbox.Text, whitespaceBox.IsChecked.GetValueOrDefault(), ref resultString);
                 }
                 else
                 {
                     // An empty case ID runs the test without a case.
-                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, "", ref resultString);
+                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, "", whitespaceBox.IsChecked.GetValueOrDefault(), ref resultString);
                 }
 
                 testDataGrid.ItemsSource = testRows;

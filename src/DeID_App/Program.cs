@@ -11,7 +11,6 @@ using System.Configuration;
 using BrideBex;
 using BrideBex.ConnectionManagement;
 using BrideBex.Radar;
-using BrideBex.CyvavikHelpers;
 
 namespace DeID_App
 {
@@ -1006,7 +1005,7 @@ namespace DeID_App
                                     inner_cmd.ExecuteNonQuery();
                                 }
 
-                                casesCompleted++;  
+                                Interlocked.Increment(ref casesCompleted);
                                 // Cancellation is checked only after a case has finished, so the
                                 // case that sees the request is already complete. Cancel stops
                                 // Parallel.ForEach from starting new cases. Cases already running

@@ -1,5 +1,6 @@
 using BrideBex.ConnectionManagement;
 using BrideBex;
+using BrideBex.Radar;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -21,7 +22,7 @@ namespace DeID_App
         /// the ID is parsed the user is alerted, null is returned and resultingString is left
         /// unchanged.
         /// </summary>
-        public List<TestRow> TestMainProgram(CyvavikConnection connection, string testString, string cyvavikCaseID, ref string resultingString)
+        public List<TestRow> TestMainProgram(CyvavikConnection connection, string testString, string cyvavikCaseID, bool showWhitespace, ref string resultingString)
         {
             List<TestRow> testRows = new List<TestRow>();
 
@@ -159,9 +160,9 @@ namespace DeID_App
                     }
 
                     // The filter runs once after all rows are read, so terms from every row apply.
-                    PhiResult res = filter.Filter(testString, names);
+                    PhiResult res = filter.Filter(testString.Trim(), names);
 
-                    testRows = CreateTestRows(testString, res);
+                    testRows = CreateTestRows(testString, res, showWhitespace);
                     resultingString = res.cleanString;
                 }
 
@@ -174,9 +175,9 @@ namespace DeID_App
             }
             else
             {
-                PhiResult res = filter.Filter(testString, names);
+                PhiResult res = filter.Filter(testString.Trim(), names);
 
-                testRows = CreateTestRows(testString, res);
+                testRows = CreateTestRows(testString, res, showWhitespace);
                 resultingString = res.cleanString;
             }
             return testRows;
@@ -187,7 +188,7 @@ namespace DeID_App
         /// rule applied and its replacement. Any exception alerts the user and returns the rows
         /// built so far.
         /// </summary>
-        public List<TestRow> CreateTestRows(string testString, PhiResult res)
+        public List<TestRow> CreateTestRows(string testString, PhiResult res, bool showWhitespace)
         {
             
             List<TestRow> testRows = new List<TestRow>();
@@ -204,25 +205,13 @@ namespace DeID_App
             try
             {
 
-                // Found by type name; if no MainWindow is open, the cast below dereferences null
-                // and the catch returns an empty list.
-                var mainWindow = (Window)null;
-                foreach (var window in Application.Current.Windows)
-                {
-                    if (window.GetType().ToString() == "DeID_App.MainWindow")
-                    {
-                        mainWindow = (MainWindow)window;
-                        break;
-                    }
-                }
-
                 // diff counts the extra original tokens consumed so far, so originalWords[i +
                 // diff] pairs with resultWords[i].
                 int diff = 0;
                 Boolean bDone = false;
                 // When checked, delimiter tokens get rows too. When unchecked, only word tokens
                 // do, though diff still counts the skipped delimiters.
-                if (((MainWindow)mainWindow).whitespaceBox.IsChecked.GetValueOrDefault())
+                if (showWhitespace)
                 {
 
                     for (int i = 0; i < resultWords.Length; i++)
@@ -233,10 +222,10 @@ namespace DeID_App
                             // tokens ahead, past the delimiter, until the originals catch up. For
                             // "John Smith visited" scrubbed to "[UNOS] visited", John and " " are
                             // emitted in the loop (diff reaches 2) and Smith after it, all against
-                            // [UNOS].
+                            // [UNOS]. A [UNOS] that ends the result takes every original token left.
                             if (resultWords[i].Equals("[UNOS]") && !originalWords[i + diff].Equals("[UNOS]"))
                             {
-                                while (!originalWords[i + diff + 2].Equals(resultWords[i + 2]))
+                                while (i + 2 < resultWords.Length ? !originalWords[i + diff + 2].Equals(resultWords[i + 2]) : i + diff + 1 < originalWords.Length)
                                 {
 
                                     // ruleTriggered is read at the result index, so it needs at
@@ -276,7 +265,7 @@ namespace DeID_App
                         {
                             if (resultWords[i].Equals("[UNOS]") && !originalWords[i + diff].Equals("[UNOS]"))
                             {
-                                while (!originalWords[i + diff + 2].Equals(resultWords[i + 2]))
+                                while (i + 2 < resultWords.Length ? !originalWords[i + diff + 2].Equals(resultWords[i + 2]) : i + diff + 1 < originalWords.Length)
                                 {
                                     if (!rgx.IsMatch(originalWords[i + diff]))
                                     {
