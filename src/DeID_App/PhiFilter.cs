@@ -161,8 +161,9 @@ namespace BrideBex.Radar
                     rules[i] = (i % 2 == 1 || tokens[i].Length == 0) ? WordRules.Whitespace : DetermineRule(tokens[i]);
                 scrub[i] = !KeepWord(rules[i].Value);
             }
-            // A single delimiter between two PHI words goes with them, so "John Smith visited"
-            // gives "[UNOS] visited" and a kept word always follows a [UNOS] two tokens on.
+            // A single delimiter between two PHI words goes with them, so a scrubbed identifier or
+            // name loses its inner delimiters, "John Smith visited" gives "[UNOS] visited", and a
+            // kept word always follows a [UNOS] two tokens on.
             for (int i = 1; i + 1 < tokens.Length; i += 2)
             {
                 if (scrub[i - 1] && scrub[i + 1])
@@ -190,8 +191,9 @@ namespace BrideBex.Radar
         }
 
         /// <summary>
-        /// Gives the longest phrase that starts at each word and meets no token already ruled its
-        /// rule. Case is ignored, and any whitespace matches any whitespace.
+        /// Gives the words of the longest phrase that starts at each word, and meets no word already
+        /// ruled, its rule; the delimiters between them stay Whitespace. Case is ignored, and any
+        /// whitespace matches any whitespace.
         /// </summary>
         static void MarkPhrases(string[] tokens, WordRules?[] rules, Dictionary<string, List<KeyValuePair<string[], WordRules>>> phrases)
         {
@@ -210,7 +212,7 @@ namespace BrideBex.Radar
                 if (best.Key == null)
                     continue;
 
-                for (int k = 0; k < best.Key.Length; k++)
+                for (int k = 0; k < best.Key.Length; k += 2)
                     rules[p + k] = best.Value;
                 p += best.Key.Length - 1;
             }
@@ -260,7 +262,7 @@ namespace BrideBex.Radar
                 if (!free || !m_names.Contains(tokens[i]) || !m_names.Contains(tokens[last]) || (IsKept(tokens[i]) && IsKept(tokens[last])))
                     continue;
 
-                for (int k = i; k <= last; k++)
+                for (int k = i; k <= last; k += 2)
                     rules[k] = pair;
                 i = last - 2;
             }
