@@ -49,7 +49,7 @@ namespace BrideBex.ImportManagerDashboard
                     string module = (string)r[0];
                     string sourceSystem = (string)r[1];
                     DateTime month = DateTime.ParseExact(c.ColumnName, "MM-yy", null);
-                    r[c.ColumnName] = GetStatus(module, sourceSystem, month);
+                    r[c.ColumnName] = (object)GetStatus(module, sourceSystem, month) ?? DBNull.Value;
                 }
             }
 
@@ -61,7 +61,7 @@ namespace BrideBex.ImportManagerDashboard
                 for (int i = MonthDetails.Columns.Count - 1; i >= 2; i--)
                 {
                     bool stopFlag;
-                    if (r[i] == null) { stopFlag = false; }
+                    if (r[i] == DBNull.Value) { stopFlag = false; }
                     else if ((int)r[i] == (int)Status.Complete) { stopFlag = false; }
                     else { stopFlag = true; }
                     // Any month that is not Complete ends the walk, so that source is not listed.

@@ -46,7 +46,11 @@ public partial class MainWindow : Window {
             }else {
                 DataGridTemplateColumn templateColumn = new DataGridTemplateColumn();
                 templateColumn.Header = column.ColumnName;
-                templateColumn.CellTemplate = (DataTemplate)OverviewDataGrid.Resources["StatusColumn"];;
+                // Each cell's background is its month's status, read from the row by column name.
+                FrameworkElementFactory statusCell = new FrameworkElementFactory(typeof(Border));
+                statusCell.SetValue(Border.MarginProperty, new Thickness(1));
+                statusCell.SetBinding(Border.BackgroundProperty, new Binding("[" + column.ColumnName + "]") { Converter = (IValueConverter)Resources["StatusToBrushConverter"] });
+                templateColumn.CellTemplate = new DataTemplate { VisualTree = statusCell };
                 templateColumn.HeaderStyle = (Style)OverviewDataGrid.Resources["RotatedHeader"];
                 OverviewDataGrid.Columns.Add(templateColumn);
             }

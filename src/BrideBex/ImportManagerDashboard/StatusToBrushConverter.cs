@@ -6,7 +6,7 @@ namespace BrideBex.ImportManagerDashboard;
 
 public class StatusToBrushConverter : IValueConverter {
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-        if(value == null) {
+        if(value == null || value == DBNull.Value) {
             return null;
         }
 
