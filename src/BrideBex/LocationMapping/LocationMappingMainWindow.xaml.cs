@@ -1,6 +1,5 @@
 using GemBox.Spreadsheet;
 using BrideBex.ConnectionManagement;
-using Spicy;
 using SciChart.Core.Extensions;
 using System;
 using System.Collections.Generic;
@@ -107,6 +106,7 @@ namespace BrideBex.LocationMapping
         {
             // A location without sublocations is deleted without a prompt. The warning appears
             // only when children would be removed along with it.
+            if (viewModel.SelectedLocations.Count == 0) return;
             if (viewModel.SelectedLocations[0].Children.Count == 0 || 
                 MessageBox.Show("This will delete all sublocations and unmap all rooms in this location and all sublocations. Are you sure you want to proceed?",
                                 "Warning", 
@@ -187,6 +187,7 @@ namespace BrideBex.LocationMapping
             UpdateLocationDialogWindow w;
 
             Location target = viewModel.GetSingleSelected();
+            if (target == null) return;
             //if you're updating the root note
             Location parent = target.Parent;
             // The root has no parent, so it skips the type check, and its allowed types are
@@ -289,8 +290,8 @@ namespace BrideBex.LocationMapping
             }
             catch (Exception ex)
             {
-                MessageBox.Show("An error was encountered while exporting variable mappings. Please check the error log for more details.");
-                CyvavikLogging.LogEvent("Failed to export variable mappings", LogEventSeverity.Error, ex, "Location Mapping");
+                MessageBox.Show("An error was encountered while exporting location mappings. Please check the error log for more details.");
+                CyvavikLogging.LogEvent("Failed to export location mappings", LogEventSeverity.Error, ex, "Location Mapping");
             }
         }
 
