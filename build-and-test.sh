@@ -8,7 +8,7 @@ export XDG_CONFIG_HOME="$(mktemp -d)"
 export MONO_IOMAP=all
 set +e
 mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    tests/BrideBex.Tests/bin/Release/net48/BrideBex.Tests.dll | tee "$XDG_CONFIG_HOME/xunit.out"
+    tests/BrideBex.Tests/bin/Release/net48/BrideBex.Tests.dll -parallel none | tee "$XDG_CONFIG_HOME/xunit.out"
 status=${PIPESTATUS[0]}
 set -e
 summary=$(grep -E 'Total: [0-9]+' "$XDG_CONFIG_HOME/xunit.out" | tail -n 1)
