@@ -61,7 +61,7 @@ namespace BrideBex.CaseViewerV2.Logic
             CachePreopConfig();
             CacheOutcomeConfig();
             CacheLabConfig();
-
+            CacheChartConfig();
 
             InstitutionCount = InstitutionCache.Count();
         }

@@ -1,8 +1,5 @@
-using GemBox.Spreadsheet;
 using BrideBex.CaseViewerV2.Model;
 using BrideBex.CaseViewerV2.View.ContentAreas;
-using Spicy.Common;
-using Spicy.Common.UtilityClasses;
 using System;
 using System.Collections.Generic;
 using System.Linq;

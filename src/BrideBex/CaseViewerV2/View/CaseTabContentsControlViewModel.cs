@@ -477,8 +477,7 @@ namespace BrideBex.CaseViewerV2.View
         }
         private bool _labsContentSelected = false;
         /// <summary>
-        /// This property uses the _labsContentSelected field. UpdateContentAreaSelection never
-        /// assigns it, so other selections leave it as it is.
+        /// This property uses the _labsContentSelected field.
         /// </summary>
         public bool MicroContentSelected
         {
@@ -1009,6 +1008,7 @@ namespace BrideBex.CaseViewerV2.View
             PreopContentSelected = propertyName == nameof(PreopContentSelected);
             OutcomesContentSelected = propertyName == nameof(OutcomesContentSelected);
             LabContentSelected = propertyName == nameof(LabContentSelected);
+            MicroContentSelected = propertyName == nameof(MicroContentSelected);
             TableContentSelected = propertyName == nameof(TableContentSelected);
             PreferencesContentSelected = propertyName == nameof(PreferencesContentSelected);
 

@@ -360,7 +360,7 @@ namespace BrideBex.CaseViewerV2.View
                         var trimmed = s.Trim().ToLower();
                         if (trimmed.StartsWith("cyvavik:"))
                         {
-                            trimmed = trimmed.Substring(5).Trim();
+                            trimmed = trimmed.Substring(8).Trim();
                             crit = SearchType.CyvavikConcept;
                         }
                         else if (trimmed.StartsWith("aims:"))

@@ -47,19 +47,19 @@ namespace BrideBex.CaseViewerV2.View.Charting
         /// Identifies the GroupColumnWidth dependency property.
         /// </summary>
         public static readonly DependencyProperty GroupColumnWidthProperty =
-            DependencyProperty.Register("GroupColumnWidth", typeof(GridLength), typeof(CaseViewerChartList), new UIPropertyMetadata(null));
+            DependencyProperty.Register("GroupColumnWidth", typeof(GridLength), typeof(CaseViewerChartList), new UIPropertyMetadata(GridLength.Auto));
 
         /// <summary>
         /// Identifies the ConceptColumnWidth dependency property.
         /// </summary>
         public static readonly DependencyProperty ConceptColumnWidthProperty =
-            DependencyProperty.Register("ConceptColumnWidth", typeof(GridLength), typeof(CaseViewerChartList), new UIPropertyMetadata(null));
+            DependencyProperty.Register("ConceptColumnWidth", typeof(GridLength), typeof(CaseViewerChartList), new UIPropertyMetadata(GridLength.Auto));
 
         /// <summary>
         /// Identifies the ChartColumnWidth dependency property.
         /// </summary>
         public static readonly DependencyProperty ChartColumnWidthProperty =
-            DependencyProperty.Register("ChartColumnWidth", typeof(GridLength), typeof(CaseViewerChartList), new UIPropertyMetadata(null));
+            DependencyProperty.Register("ChartColumnWidth", typeof(GridLength), typeof(CaseViewerChartList), new UIPropertyMetadata(new GridLength(1, GridUnitType.Star)));
 
         #endregion
 

@@ -88,7 +88,7 @@ namespace BrideBex.CaseViewerV2.View.UtilityControls {
             if (allRelatedRecords == null) {
                 // Peek leaves the history unchanged, so Previous and Next never add or remove Back
                 // entries.
-                allRelatedRecords = itemHistory.Peek() as List<GenericRecord>;
+                allRelatedRecords = (itemHistory.Peek() as IEnumerable<GenericRecord>)?.ToList();
                 if (allRelatedRecords == null) { return; }
             }
 
@@ -122,7 +122,7 @@ namespace BrideBex.CaseViewerV2.View.UtilityControls {
             }
 
             if (allRelatedRecords == null) {
-                allRelatedRecords = itemHistory.Peek() as List<GenericRecord>;
+                allRelatedRecords = (itemHistory.Peek() as IEnumerable<GenericRecord>)?.ToList();
                 if (allRelatedRecords == null) { return; }
             }
 
