@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows;
 using System.Collections.Generic;
-using BrideBex.Shared;
 using SciChart.Charting.Model.DataSeries;
 using System.Text.RegularExpressions;
 

@@ -69,7 +69,7 @@ namespace BrideBex.DataDiagnostics.Views
                 }
 
             }
-            else if (diagnostic.GetType() == typeof(LineChartDiagnostic))
+            else if (diagnostic.GetType() == typeof(BarChartDiagnostic))
             {
                 this.DisplayedControl = new BarChartDiagnosticControl();
             }
