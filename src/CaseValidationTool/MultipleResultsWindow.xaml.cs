@@ -1,4 +1,3 @@
-using BrideBex.SettingsManagement;
 using System;
 using System.Collections.Generic;
 using System.Windows;

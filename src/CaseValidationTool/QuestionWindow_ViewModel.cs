@@ -142,7 +142,7 @@ namespace CaseValidationTool
                         cmd.Parameters.AddWithValue("@CYVAVIK_Case_ID", CyvavikCaseId);
                         cmd.Parameters.AddWithValue("@Question_Name", question.QuestionName);
                         cmd.Parameters.AddWithValue("@Question_Text", question.QuestionText);
-                        cmd.Parameters.AddWithValue("@Comments", question.Comments);
+                        cmd.Parameters.AddWithValue("@Comments", (object)question.Comments ?? DBNull.Value);
                         cmd.Parameters.AddWithValue("@Question_Failed", question.QuestionFailed);
                         // Every question is sent, answered or not; @Answer is left off for
                         // unanswered ones.

@@ -490,8 +490,8 @@ namespace CaseValidationTool
                     query.CommandTimeout = 600;
                     query.Parameters.AddWithValue("@CYVAVIK_Case_ID", cyvavikCaseId);
                     query.Parameters.AddWithValue("@Module_Name", module.Name);
-                    query.Parameters.AddWithValue("@Range_Start", module.RangeStart);
-                    query.Parameters.AddWithValue("@Range_End", module.RangeEnd);
+                    query.Parameters.AddWithValue("@Range_Start", (object)module.RangeStart ?? DBNull.Value);
+                    query.Parameters.AddWithValue("@Range_End", (object)module.RangeEnd ?? DBNull.Value);
 
                     SqlDataReader reader = query.ExecuteReader();
                     while (reader.Read())
