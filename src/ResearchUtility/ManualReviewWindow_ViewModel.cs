@@ -221,6 +221,7 @@ namespace ResearchUtility
             OpenCurrentCase();
             // Raised last so bound controls see the new list and case together.
             RaisePropertyChanged("CurrentPartition");
+            RaisePropertyChanged("CasesInPartition");
         }
         /// <summary>
         /// Moves to the previous case if there is one

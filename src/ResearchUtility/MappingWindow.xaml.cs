@@ -1,7 +1,6 @@
 using BrideBex;
 using BrideBex.ConnectionManagement;
 using ResearchApp;
-using Spicy.Util.WPF;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

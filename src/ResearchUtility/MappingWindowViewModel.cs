@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using BrideBex.Helpers;
 using System.Timers;
-using GemBox.Spreadsheet;
 using BrideBex.ConnectionManagement;
 using System.Data.SqlClient;
 using System.Data;
@@ -321,6 +320,7 @@ namespace ResearchUtility
             }
 
             //Now split on whitespace characters
+            wordBuilder.Clear();
             for (int i = 0; i < input.Length; i++){
                 if (!Char.IsWhiteSpace(input[i])){
                     wordBuilder.Append(input[i]);
