@@ -40,5 +40,15 @@ namespace BrideBex.ConnectionManagement
         private void Delete_Click(object sender, RoutedEventArgs e) { ViewModel.Delete(); }
         private void SetCurrent_Click(object sender, RoutedEventArgs e) { ViewModel.SetCurrent(); }
         private void Close_Click(object sender, RoutedEventArgs e) { Close(); }
+
+        /// <summary>
+        /// Opened by the splash after a failed connection test (no owner), it is the last window: when the profiles were
+        /// changed, start again with them; otherwise the suite ends.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (Owner == null && ViewModel.ProfilesChanged)
+                new SplashWindow().Show();
+        }
     }
 }

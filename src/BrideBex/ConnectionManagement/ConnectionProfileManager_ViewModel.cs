@@ -60,6 +60,11 @@ namespace BrideBex.ConnectionManagement
         public string ConfigTestResult { get { return _configTestResult; } set { _configTestResult = value; RaisePropertyChanged(nameof(ConfigTestResult)); } }
         public string ResearchTestResult { get { return _researchTestResult; } set { _researchTestResult = value; RaisePropertyChanged(nameof(ResearchTestResult)); } }
 
+        /// <summary>
+        /// True once a profile was saved, deleted or made current.
+        /// </summary>
+        public bool ProfilesChanged { get; private set; }
+
         public ConnectionProfileManager_ViewModel()
         {
             Reload();
@@ -113,6 +118,7 @@ namespace BrideBex.ConnectionManagement
                 ConfigConnectionType = ConfigConnectionType
             };
             CyvavikConnectionProfileAccessor.SaveProfile(profile);
+            ProfilesChanged = true;
             Reload();
             SelectedProfile = Profiles.FirstOrDefault(p => p.Name == profile.Name);
         }
@@ -122,6 +128,7 @@ namespace BrideBex.ConnectionManagement
             if (SelectedProfile == null)
                 return;
             CyvavikConnectionProfileAccessor.DeleteProfile(SelectedProfile.Name);
+            ProfilesChanged = true;
             Reload();
         }
 
@@ -130,6 +137,7 @@ namespace BrideBex.ConnectionManagement
             if (SelectedProfile == null)
                 return;
             CyvavikConnectionProfileAccessor.SetCurrentProfile(SelectedProfile.Name);
+            ProfilesChanged = true;
             Reload();
         }
     }
