@@ -1033,12 +1033,12 @@ namespace DeID_App
                     }
 
 
-                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, testCyvavikIdTextbox.Text, whitespaceBox.IsChecked.GetValueOrDefault(), ref resultString);
+                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, testCyvavikIdTextbox.Text, ref resultString);
                 }
                 else
                 {
                     // An empty case ID runs the test without a case.
-                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, "", whitespaceBox.IsChecked.GetValueOrDefault(), ref resultString);
+                    testRows = tp.TestMainProgram(m_connection, testStringBox.Text, "", ref resultString);
                 }
 
                 testDataGrid.ItemsSource = testRows;

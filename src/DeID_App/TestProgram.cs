@@ -22,7 +22,7 @@ namespace DeID_App
         /// the ID is parsed the user is alerted, null is returned and resultingString is left
         /// unchanged.
         /// </summary>
-        public List<TestRow> TestMainProgram(CyvavikConnection connection, string testString, string cyvavikCaseID, bool showWhitespace, ref string resultingString)
+        public List<TestRow> TestMainProgram(CyvavikConnection connection, string testString, string cyvavikCaseID, ref string resultingString)
         {
             List<TestRow> testRows = new List<TestRow>();
 
@@ -160,9 +160,9 @@ namespace DeID_App
                     }
 
                     // The filter runs once after all rows are read, so terms from every row apply.
-                    PhiResult res = filter.Filter(testString.Trim(), names);
+                    PhiResult res = filter.Filter(testString, names);
 
-                    testRows = CreateTestRows(testString, res, showWhitespace);
+                    testRows = CreateTestRows(testString, res);
                     resultingString = res.cleanString;
                 }
 
@@ -175,9 +175,9 @@ namespace DeID_App
             }
             else
             {
-                PhiResult res = filter.Filter(testString.Trim(), names);
+                PhiResult res = filter.Filter(testString, names);
 
-                testRows = CreateTestRows(testString, res, showWhitespace);
+                testRows = CreateTestRows(testString, res);
                 resultingString = res.cleanString;
             }
             return testRows;
@@ -188,7 +188,7 @@ namespace DeID_App
         /// rule applied and its replacement. Any exception alerts the user and returns the rows
         /// built so far.
         /// </summary>
-        public List<TestRow> CreateTestRows(string testString, PhiResult res, bool showWhitespace)
+        public List<TestRow> CreateTestRows(string testString, PhiResult res)
         {
             
             List<TestRow> testRows = new List<TestRow>();
@@ -205,13 +205,25 @@ namespace DeID_App
             try
             {
 
+                // Found by type name; if no MainWindow is open, the cast below dereferences null
+                // and the catch returns an empty list.
+                var mainWindow = (Window)null;
+                foreach (var window in Application.Current.Windows)
+                {
+                    if (window.GetType().ToString() == "DeID_App.MainWindow")
+                    {
+                        mainWindow = (MainWindow)window;
+                        break;
+                    }
+                }
+
                 // diff counts the extra original tokens consumed so far, so originalWords[i +
                 // diff] pairs with resultWords[i].
                 int diff = 0;
                 Boolean bDone = false;
                 // When checked, delimiter tokens get rows too. When unchecked, only word tokens
                 // do, though diff still counts the skipped delimiters.
-                if (showWhitespace)
+                if (((MainWindow)mainWindow).whitespaceBox.IsChecked.GetValueOrDefault())
                 {
 
                     for (int i = 0; i < resultWords.Length; i++)

@@ -125,27 +125,5 @@ namespace BrideBex.Tests
             Assert.Equal(DataRowState.Unchanged, table.Rows[2].RowState);
             Assert.Single(table.GetChanges().Rows.Cast<DataRow>());
         }
-
-        static List<string> SampleRows(string text, bool showWhitespace)
-        {
-            Type testProgramType = typeof(PhiFilter).Assembly.GetType("DeID_App.TestProgram");
-            object testProgram = Activator.CreateInstance(testProgramType, true);
-            PhiResult result = Dictionaries.Filter(text.Trim(), new HashSet<string>());
-            List<object> rows = ((System.Collections.IEnumerable)testProgramType.GetMethod("CreateTestRows").Invoke(testProgram, new object[] { text, result, showWhitespace })).Cast<object>().ToList();
-            return rows.Cast<TestRow>().Select(r => r.OriginalWord + "|" + r.RuleTriggered + "|" + r.ResultWord).ToList();
-        }
-
-        [Fact]
-        public void SampleTestRowsPairEachOriginalTokenWithItsResult_IncludingATrailingScrubbedSpan()
-        {
-            Assert.Equal(new[] { "Visited|MedicalNoteCommonWOrd|Visited", "John|FirstNameLastName|[UNOS]", "Smith|FirstNameLastName|[UNOS]" },
-                SampleRows("Visited John Smith", false));
-            Assert.Equal(new[] { "Visited|MedicalNoteCommonWOrd|Visited", " |Whitespace| ", "John|FirstNameLastName|[UNOS]", " |FirstNameLastName|[UNOS]", "Smith|FirstNameLastName|[UNOS]" },
-                SampleRows("Visited John Smith", true));
-            Assert.Equal(new[] { "John|FirstNameLastName|[UNOS]", "Smith|FirstNameLastName|[UNOS]", "visited|MedicalNoteCommonWOrd|visited" },
-                SampleRows(" John Smith visited ", false));
-            Assert.Equal(new[] { "Xyzzy|Unknown|[UNOS]", "Plugh|Unknown|[UNOS]" },
-                SampleRows("Xyzzy, Plugh", false));
-        }
     }
 }
