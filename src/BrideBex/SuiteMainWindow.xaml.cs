@@ -153,7 +153,7 @@ namespace BrideBex
                     }
                     if (m_configType == CyvavikConfigConnectionType.ImportManager) {
                         // Assumes a Config connection exists whenever the config type is
-                        // ImportManager; without one the indexer throws KeyNotFoundException.
+                        // ImportManager; the connection manager saves no such profile without one.
                         if (m_currentConnections[CyvavikConnectionType.Config].Roles.IsAssistantApp || m_currentConnections[CyvavikConnectionType.Config].Roles.IsAdministrator) {
                             this.ImportManagerDashboard.IsEnabled = true;
                         }

@@ -37,6 +37,26 @@ namespace BrideBex.Tests
         }
 
         [Fact]
+        public void ImportManagerProfileWithoutConfigConnectionIsNotSaved()
+        {
+            CyvavikConnectionProfileAccessor.CreateCyvavikDirectoryIfNotExists();
+            ConnectionProfileManager_ViewModel viewModel = new ConnectionProfileManager_ViewModel
+            {
+                ProfileName = "IM without config",
+                MainServer = "sql01",
+                MainDatabase = "CYVAVIK",
+                ConfigConnectionType = CyvavikConfigConnectionType.ImportManager
+            };
+            Assert.Throws<InvalidOperationException>(() => viewModel.Save());
+            Assert.DoesNotContain(CyvavikConnectionProfileAccessor.LoadProfiles(), p => p.Name == "IM without config");
+
+            viewModel.ConfigConnectionType = CyvavikConfigConnectionType.Legacy;
+            viewModel.Save();
+            Assert.Contains(CyvavikConnectionProfileAccessor.LoadProfiles(), p => p.Name == "IM without config");
+            CyvavikConnectionProfileAccessor.DeleteProfile("IM without config");
+        }
+
+        [Fact]
         public void ConnectionStringRoundTripsServerAndDatabase()
         {
             CyvavikConnection connection = new CyvavikConnection { Server = @"sql01\INST", Database = "CYVAVIK" };

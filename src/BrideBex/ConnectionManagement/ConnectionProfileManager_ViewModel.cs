@@ -108,6 +108,8 @@ namespace BrideBex.ConnectionManagement
         {
             if (string.IsNullOrWhiteSpace(ProfileName))
                 throw new InvalidOperationException("A profile needs a name.");
+            if (ConfigConnectionType == CyvavikConfigConnectionType.ImportManager && MakeConnection(ConfigServer, ConfigDatabase) == null)
+                throw new InvalidOperationException("An ImportManager profile needs a Config connection.");
 
             CyvavikConnectionProfile profile = new CyvavikConnectionProfile
             {
