@@ -12,8 +12,8 @@ namespace Configurator
     public partial class DataWindow : Window
     {
         /// <summary>
-        /// Runs procedureName as a stored procedure with no parameters and shows its first result
-        /// set. The grid's columns come from whatever the procedure returns.
+        /// Runs procedureName as a stored procedure with aimsID as its @AIMS_Concept_ID parameter and
+        /// shows its first result set. The grid's columns come from whatever the procedure returns.
         /// </summary>
         public DataWindow(CyvavikConnection configConnection, string procedureName, decimal aimsID)
         {
@@ -27,6 +27,7 @@ namespace Configurator
                 {
                     cmd.CommandText = procedureName;
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@AIMS_Concept_ID", aimsID);
 
                     var reader = cmd.ExecuteReader();
                     table.Load(reader);

@@ -229,6 +229,13 @@ namespace DeID_App
                                                     patientIDs.Add(namePart.ToUpper());
                                                 }
                                             }
+                                            if (!patient_reader.IsDBNull(2))
+                                            {
+                                                foreach (string namePart in patient_reader.GetString(2).Split(nameSeparators))
+                                                {
+                                                    patientIDs.Add(namePart.ToUpper());
+                                                }
+                                            }
                                             // Leading '0' characters are trimmed so that a record
                                             // number written without its zero padding is also
                                             // matched. Example: "000482" becomes "482".

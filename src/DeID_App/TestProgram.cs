@@ -139,6 +139,14 @@ namespace DeID_App
                                             names.Add(l.ToUpper());
                                         }
                                     }
+                                    if (!reader.IsDBNull(2))
+                                    {
+                                        string[] middleNames = reader.GetString(2).Split(separators);
+                                        foreach (string m in middleNames)
+                                        {
+                                            names.Add(m.ToUpper());
+                                        }
+                                    }
                                     if (!reader.IsDBNull(3))
                                         names.Add(reader.GetString(3).TrimStart(trimChar));
                                     if (!reader.IsDBNull(5))

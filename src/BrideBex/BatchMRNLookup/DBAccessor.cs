@@ -19,7 +19,7 @@ namespace BrideBex.BatchMRNLookup
         }
 
         /// <summary>
-        /// One (case ID, MRN) pair for each ID of the table's "ID" column that names a case.
+        /// One (case ID, MRN) pair for each ID of the table's "ID" column; the MRN is null when no case matches or its MRN is NULL.
         /// </summary>
         public List<Tuple<Guid, string>> GetMRNs(DataTable ids)
         {
@@ -37,8 +37,7 @@ WHERE c.CYVAVIK_Case_ID = @caseId";
                     command.Parameters.AddWithValue("@caseId", (Guid)row["ID"]);
 
                     object mrn = command.ExecuteScalar();
-                    if (mrn != null)
-                        mrns.Add(Tuple.Create((Guid)row["ID"], mrn == DBNull.Value ? null : mrn.ToString()));
+                    mrns.Add(Tuple.Create((Guid)row["ID"], mrn == null || mrn == DBNull.Value ? null : mrn.ToString()));
                 }
             }
 
