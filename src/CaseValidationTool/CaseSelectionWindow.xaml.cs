@@ -344,8 +344,8 @@ namespace CaseValidationTool
             {
 
                 matches = new List<CaseMatch>();
-                // A null SelectedLocation is passed on unchanged.
-                CaseMatch match = dbAccess.GetRandomCase(SelectedServiceType, SelectedTimePeriod, SelectedLocation);
+                // The location is sent only when UseLocation is set.
+                CaseMatch match = dbAccess.GetRandomCase(SelectedServiceType, SelectedTimePeriod, UseLocation ? SelectedLocation : null);
                 if (match != null)
                 {
                     matches.Add(match);

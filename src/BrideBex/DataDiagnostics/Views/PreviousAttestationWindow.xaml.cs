@@ -28,6 +28,8 @@ namespace BrideBex.DataDiagnostics.Views
         public DiagnosticAttestation Attestation { get; set; }
         public SciChart.Data.Model.DoubleRange ChartYRange { get; set; }
         public SciChart.Data.Model.DateRange ChartXRange { get; set; }
+        public SciChart.Data.Model.DoubleRange ChartBarXRange { get; set; }
+        public CategoryLabelProvider LabelProvider { get; set; }
         public PreviousAttestationWindow_ViewModel(Diagnostic diagnostic, DiagnosticAttestation attestation, DiagnosticResult result)
         {
             this.SelectedDiagnostic = diagnostic;
@@ -72,6 +74,10 @@ namespace BrideBex.DataDiagnostics.Views
             else if (diagnostic.GetType() == typeof(BarChartDiagnostic))
             {
                 this.DisplayedControl = new BarChartDiagnosticControl();
+                // As DataDiagnosticsWindow_ViewModel's UpdateXRange and UpdateYRange do for bars.
+                this.LabelProvider = new CategoryLabelProvider { LabelProviderDictionary = (result as BarChartDiagnosticResult)?.Labels };
+                this.ChartBarXRange = new SciChart.Data.Model.DoubleRange(0, ((BarChartDiagnostic)diagnostic).LastValue);
+                this.ChartYRange = new SciChart.Data.Model.DoubleRange(0, 1);
             }
         }
     }
