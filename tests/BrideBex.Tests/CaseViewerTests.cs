@@ -188,8 +188,9 @@ namespace BrideBex.Tests
 
             Assert.Equal(new[] { undated, header, atMidnight, later }, list);
 
-            var search = new GlobalSearchViewModel(new List<GenericRecord>(), new DateTime(2020, 1, 1));
-            var shown = (List<GenericRecord>)Call(search, "ConvertRecords", new List<GenericRecord> { later, atMidnight, undated }, (DateTime?)new DateTime(2020, 1, 1));
+            var caseTime = new DateTime(2020, 1, 1, 7, 30, 0);
+            var search = new GlobalSearchViewModel(new List<GenericRecord>(), caseTime);
+            var shown = (List<GenericRecord>)Call(search, "ConvertRecords", new List<GenericRecord> { later, atMidnight, undated }, (DateTime?)caseTime);
             Assert.Equal(4, shown.Count);
             Assert.Same(undated, shown[0]);
             Assert.Equal(1, ((DateRecord)shown[1]).SurgeryOffset);
@@ -242,6 +243,11 @@ namespace BrideBex.Tests
             vm.OpenedDateSearchStart = new DateTime(2020, 1, 1);
             vm.SelectedInstitution = accessor.InstitutionCache[0];
             vm.SelectedLocation = location;
+            vm.SelectedLocationTag = new CyvavikLocationTag { Id = 3, Name = "Cardiac" };
+            Assert.Equal(DBNull.Value, vm.BuildSearchParameters().Single(p => p.Key == "@CYVAVIK_Institution_ID").Value);
+            vm.InstitutionFilterEnabled = true;
+            vm.LocationFilterEnabled = true;
+            vm.RegistryFilterEnabled = true;
             var parameters = vm.BuildSearchParameters().ToDictionary(p => p.Key, p => p.Value);
 
             Assert.Equal("Knee Arthroplasty", parameters["@ProcedureText"]);
@@ -252,7 +258,14 @@ namespace BrideBex.Tests
             Assert.Equal(DBNull.Value, parameters["@OpenedDateStart"]);
             Assert.Equal(7, parameters["@CYVAVIK_Institution_ID"]);
             Assert.Equal(location.CyvavikLocationId, parameters["@CYVAVIK_Location_ID"]);
+            Assert.Equal(DBNull.Value, parameters["@CYVAVIK_Location_Tag_ID"]);
             Assert.Equal(DBNull.Value, parameters["@Registry_Name"]);
+
+            vm.InstitutionFilterEnabled = false;
+            vm.LocationTagFilterEnabled = true;
+            parameters = vm.BuildSearchParameters().ToDictionary(p => p.Key, p => p.Value);
+            Assert.Equal(DBNull.Value, parameters["@CYVAVIK_Institution_ID"]);
+            Assert.Equal(3, parameters["@CYVAVIK_Location_Tag_ID"]);
         }
 
         [Fact]

@@ -229,6 +229,7 @@ namespace BrideBex.CaseViewerV2.View
             {
                 _administrativeContentEnabled = value;
                 RaisePropertyChanged(nameof(AdministrativeContentEnabled));
+                RaisePropertyChanged(nameof(ShowPatientIdsEnabled));
             }
         }
         private bool _allObsContentEnabled = false;
@@ -686,6 +687,9 @@ namespace BrideBex.CaseViewerV2.View
                 return _forceHideIdentifiers;
             }
         }
+
+        // The "Show patient identifiers" checkbox can't turn identifiers on while they are force-hidden.
+        public bool ShowPatientIdsEnabled => AdministrativeContentEnabled && !ForceHideIdentifiers;
         #endregion
 
         private DbAccessor _accessor = null;

@@ -123,11 +123,25 @@ namespace BrideBex.CaseViewerV2.View
             set { _openedDateSearchEnd = value; RaisePropertyChanged(nameof(OpenedDateSearchEnd)); }
         }
 
+        private bool _institutionFilterEnabled;
+        public bool InstitutionFilterEnabled
+        {
+            get { return _institutionFilterEnabled; }
+            set { _institutionFilterEnabled = value; RaisePropertyChanged(nameof(InstitutionFilterEnabled)); }
+        }
+
         private CyvavikInstitution _selectedInstitution;
         public CyvavikInstitution SelectedInstitution
         {
             get { return _selectedInstitution; }
             set { _selectedInstitution = value; RaisePropertyChanged(nameof(SelectedInstitution)); }
+        }
+
+        private bool _locationFilterEnabled;
+        public bool LocationFilterEnabled
+        {
+            get { return _locationFilterEnabled; }
+            set { _locationFilterEnabled = value; RaisePropertyChanged(nameof(LocationFilterEnabled)); }
         }
 
         private CyvavikLocation _selectedLocation;
@@ -137,11 +151,25 @@ namespace BrideBex.CaseViewerV2.View
             set { _selectedLocation = value; RaisePropertyChanged(nameof(SelectedLocation)); }
         }
 
+        private bool _locationTagFilterEnabled;
+        public bool LocationTagFilterEnabled
+        {
+            get { return _locationTagFilterEnabled; }
+            set { _locationTagFilterEnabled = value; RaisePropertyChanged(nameof(LocationTagFilterEnabled)); }
+        }
+
         private CyvavikLocationTag _selectedLocationTag;
         public CyvavikLocationTag SelectedLocationTag
         {
             get { return _selectedLocationTag; }
             set { _selectedLocationTag = value; RaisePropertyChanged(nameof(SelectedLocationTag)); }
+        }
+
+        private bool _registryFilterEnabled;
+        public bool RegistryFilterEnabled
+        {
+            get { return _registryFilterEnabled; }
+            set { _registryFilterEnabled = value; RaisePropertyChanged(nameof(RegistryFilterEnabled)); }
         }
 
         private CyvavikRegistry _selectedRegistry;
@@ -188,10 +216,10 @@ namespace BrideBex.CaseViewerV2.View
                 Parameter("@SurgeryDateEnd", SurgeryDateFilterEnabled ? SurgeryDateSearchEnd?.Date.AddDays(1).AddTicks(-1) : null),
                 Parameter("@OpenedDateStart", OpenedDateFilterEnabled ? OpenedDateSearchStart?.Date : null),
                 Parameter("@OpenedDateEnd", OpenedDateFilterEnabled ? OpenedDateSearchEnd?.Date.AddDays(1).AddTicks(-1) : null),
-                Parameter("@CYVAVIK_Institution_ID", SelectedInstitution?.ID),
-                Parameter("@CYVAVIK_Location_ID", SelectedLocation?.CyvavikLocationId),
-                Parameter("@CYVAVIK_Location_Tag_ID", SelectedLocationTag?.Id),
-                Parameter("@Registry_Name", SelectedRegistry?.RegistryName)
+                Parameter("@CYVAVIK_Institution_ID", InstitutionFilterEnabled ? SelectedInstitution?.ID : null),
+                Parameter("@CYVAVIK_Location_ID", LocationFilterEnabled ? SelectedLocation?.CyvavikLocationId : null),
+                Parameter("@CYVAVIK_Location_Tag_ID", LocationTagFilterEnabled ? SelectedLocationTag?.Id : null),
+                Parameter("@Registry_Name", RegistryFilterEnabled ? SelectedRegistry?.RegistryName : null)
             };
         }
 

@@ -310,13 +310,13 @@ namespace BrideBex.CaseViewerV2.View
                     {
                         //add a break in the displayed list
                         dateCache.Add(date.Value);
-                        // SurgeryOffset is whole days from caseDate, truncated toward zero. With
-                        // caseDate at midnight on the case day, a record two days later gives 2
-                        // and one the day before gives -1.
+                        // SurgeryOffset is whole days from the case's date, whatever its time of
+                        // day: a record two days after the case day gives 2 and one the day
+                        // before gives -1.
                         ret.Add(new DateRecord
                         {
                             Time = date,
-                            SurgeryOffset = (int)(date - caseDate).Value.TotalDays
+                            SurgeryOffset = (int)(date - caseDate?.Date).Value.TotalDays
                         });
                     }
 
