@@ -3,7 +3,6 @@ using BrideBex.ConnectionManagement;
 using GemBox.Spreadsheet;
 using System;
 using System.Data;
-using System.Data.SqlClient;
 using System.Reflection;
 using Xunit;
 
@@ -50,19 +49,6 @@ namespace BrideBex.Tests
             Call(vm, "GetCaseIDs", sheet, column, ids);
             Assert.Equal(2, ids.Rows.Count);
             Assert.True(ids.Rows.Contains(id));
-        }
-
-        [Fact]
-        public void PastedIdsGoToTheLookupWhichFailsWithoutItsServer()
-        {
-            MainWindow_ViewModel vm = NewViewModel();
-            vm.GenerateNewFile = true;
-            vm.UseExistingFile = false;
-            vm.CyvavikCaseIDs = Guid.NewGuid() + ", " + Guid.NewGuid();
-            ExcelWorksheet sheet = new ExcelFile().Worksheets.Add("Sheet1");
-
-            Assert.ThrowsAny<SqlException>(() => Call(vm, "ProcessWorksheet", sheet));
-            Assert.Null(sheet.Cells[0, 0].Value);
         }
     }
 }

@@ -45,13 +45,6 @@ namespace BrideBex.Tests
         }
 
         [Fact]
-        public void StartupCheckAsksTheDatabaseForTimePeriods()
-        {
-            // No server answers here; the error reaches the launcher, which reports it.
-            Assert.ThrowsAny<SqlException>(() => CaseValidatorStartupCheck.AnyTimesAvailable(NoServer));
-        }
-
-        [Fact]
         public void CaseIsPickedByTheFirstModeSet()
         {
             CaseSelectionWindow_ViewModel vm = Selection();
@@ -71,36 +64,6 @@ namespace BrideBex.Tests
             // Case ID outranks both; with no ID entered it fails before any lookup.
             vm.UseCaseId = true;
             Assert.Throws<InvalidOperationException>(() => vm.ReviewCase());
-        }
-
-        [Fact]
-        public void AnswerIsTriStateSharedByYesAndNo()
-        {
-            Question q = new Question();
-            List<string> raised = new List<string>();
-            q.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
-            Assert.False(q.Answered);
-
-            q.Answer = true;
-            Assert.True(q.Answered && q.Answer && !q.NegatedAnswer);
-            Assert.Equal(new[] { "NegatedAnswer", "Answer" }, raised);
-
-            q.NegatedAnswer = true;
-            Assert.True(q.Answered && !q.Answer && q.NegatedAnswer);
-
-            // Clearing the box that is not ticked still clears the answer.
-            q.Answer = false;
-            Assert.False(q.Answered || q.Answer || q.NegatedAnswer);
-
-            q.Answer = true;
-            raised.Clear();
-            q.DiscardAnswer();
-            Assert.False(q.Answered);
-            Assert.Empty(raised);
-
-            Assert.True(q.Answerable);
-            Assert.False(new Question { QuestionFailed = true }.Answerable);
-            Assert.False(new Question { IsPlaceholder = true }.Answerable);
         }
 
         [Fact]

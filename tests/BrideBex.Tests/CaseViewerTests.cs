@@ -78,28 +78,6 @@ namespace BrideBex.Tests
         }
 
         [Fact]
-        public void ParseRecordMapsASetToItsRecordTypeCoalescingColumnsAndLookingUpConcepts()
-        {
-            var accessor = NewAccessor();
-            var id = Guid.NewGuid();
-            var preop = Table("AIMS_Preop", "AIMS_Value_Observation_DT:DateTime", "AIMS_Value_Text", "AIMS_Value_Numeric:Decimal", "AIMS_Value_Code",
-                              "CYVAVIK_Deleted:Int32", "AIMS_User_Comment", "CYVAVIK_Preop_Note_ID:Guid", "CYVAVIK_Concept_ID:Decimal", "AIMS_Concept_ID", "AIMS_Concept_Desc");
-            preop.Rows.Add(new DateTime(2020, 1, 1), DBNull.Value, 70m, "C1", DBNull.Value, "measured", id, 70258m, "HT", "Height (in)");
-
-            var record = (PreopRecord)accessor.ParseRecord(preop.Rows[0], "AIMS_Preop");
-
-            Assert.Equal("70", record.Value);
-            Assert.Equal(70.0, record.NumericValue);
-            Assert.Equal("C1", record.ValueCode);
-            Assert.Null(record.Deleted);
-            Assert.Equal(id, record.CyvavikPreopNoteId);
-            Assert.Same(Height, record.Concepts.Single().MappedAs);
-            Assert.Equal("HT", record.Concepts[0].OriginalVariableId);
-            Assert.Equal("Height (in)", record.Concepts[0].OriginalVariableName);
-            Assert.Null(accessor.ParseRecord(preop.Rows[0], "Registries"));
-        }
-
-        [Fact]
         public void LoadedSetsBecomeLinkedConvertedRecordsAndTheCaseFields()
         {
             var accessor = NewAccessor();

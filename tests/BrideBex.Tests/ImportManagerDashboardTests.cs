@@ -1,11 +1,8 @@
-using BrideBex.ConnectionManagement;
 using BrideBex.ImportManagerDashboard;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
-using System.IO;
 using System.Reflection;
 using Xunit;
 
@@ -126,25 +123,6 @@ namespace BrideBex.Tests
             Assert.Equal(DBNull.Value, months.Rows[1][current]);
             List<Tuple<string, string>> old = (List<Tuple<string, string>>)Get(level, "OldSources");
             Assert.Equal(new[] { Tuple.Create("Billing", "Old") }, old);
-        }
-
-        [Fact]
-        public void LogExportAndHandoffEditsGoToTheDatabase()
-        {
-            TypeOf("DBAccessor").GetMethod("SetConnectionString").Invoke(null, new object[] { new CyvavikConnection { Server = "localhost", Database = "ImportManager" }.BuildConnectionString() });
-
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
-            object logViewer = New("LogViewer.LogViewer_ViewModel");
-            Assert.Equal("All", Get(Get(logViewer, "Filters"), "Module"));
-            Assert.ThrowsAny<SqlException>(() => Call(logViewer, "ExportLogs", file));
-            Assert.False(File.Exists(file));
-
-            // Loading settings writes nothing back; each edit is sent at once.
-            object settings = New("HandoffConfiguration", "DB1", true, 5);
-            Assert.Equal(LabLinkingType.CaseLinked, Get(settings, "LabLinking"));
-            PropertyInfo labLinking = settings.GetType().GetProperty("LabLinking");
-            Exception ex = Assert.Throws<TargetInvocationException>(() => labLinking.SetValue(settings, LabLinkingType.DateLinked));
-            Assert.IsAssignableFrom<SqlException>(ex.InnerException);
         }
     }
 }

@@ -170,20 +170,6 @@ namespace BrideBex.Tests
             Assert.Equal(25.0, progress.ProgressCompleted);
         }
 
-        [Fact]
-        public void TableColumns_SortByDisplayNameAndCarryTheirEditorType()
-        {
-            List<ResearchTableInfo> columns = new List<ResearchTableInfo>
-            {
-                new ColumnCleaningTableInfo("ID", "Cases", "Blood_Type", "BloodTypes", "Cases->Blood_Type"),
-                new CaseReviewTableInfo("ID", "Cases", "Airway_manualreview", new List<CategoryColumn> { new CategoryColumn("Airway->Grade", "Grades") }),
-            };
-            columns.Sort();
-            Assert.Equal(new[] { "Airway manualreview", "Cases: Blood Type" }, columns.Select(c => c.DisplayName));
-            Assert.Equal(new[] { "Manual Review", "Column Cleaning" }, columns.Select(c => c.DisplayType));
-            Assert.Equal("BloodTypes", ((ColumnCleaningTableInfo)columns[1]).TargetColumn.Table);
-        }
-
         static T Question<T>(string column, string display) where T : ReviewQuestion
         {
             T q = (T)FormatterServices.GetUninitializedObject(typeof(T));

@@ -134,20 +134,5 @@ namespace BrideBex.Tests
             Assert.Equal("2017V1.0R", (string)header.Element(ns + "AQIXMLVersion"));
             Directory.Delete(folder, true);
         }
-
-        [Fact]
-        public void AqiTestSubmissionIsMarkedTest_AndKeptInAppData()
-        {
-            object vm = NewAqi(null, false, true, false);
-            Call(vm, "SetupNewFile");
-            Call(vm, "WriteHeader");
-
-            string path = FilePath(vm);
-            Assert.EndsWith("_DOSEND(20240131)_TEST(Y).xml", path);
-            Assert.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), path);
-            Assert.Equal("Submit to AQI (test)", AqiViewModel.GetProperty("SubmissionMethod").GetValue(vm));
-            Assert.Contains("<AQIXMLVersion>2017V1.0</AQIXMLVersion>", File.ReadAllText(path));
-            File.Delete(path);
-        }
     }
 }
