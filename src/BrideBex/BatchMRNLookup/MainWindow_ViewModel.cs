@@ -323,7 +323,7 @@ namespace BrideBex.BatchMRNLookup
             int index = -1;
             foreach (ExcelCell cell in worksheet.Rows[0].Cells)
             {
-                if ((string)cell.Value == header)
+                if ((cell.Value as string) == header)
                 {
                     index = cell.Column.Index;
                     break;
