@@ -135,9 +135,9 @@ namespace BrideBex.CaseViewerV2.View
             DateTime start = viewModel.TwoMonthsAgo;
             DateTime end = viewModel.TwoMonthsAgo.AddDays(DateTime.DaysInMonth(viewModel.TwoMonthsAgo.Year, viewModel.TwoMonthsAgo.Month));
 
-            viewModel.SurgeryDateFilterEnabled = true;
-            viewModel.SurgeryDateSearchStart = start;
-            viewModel.SurgeryDateSearchEnd = end;
+            viewModel.OpenedDateFilterEnabled = true;
+            viewModel.OpenedDateSearchStart = start;
+            viewModel.OpenedDateSearchEnd = end;
 
             viewModel.ForceImmediateSearch();
         }
