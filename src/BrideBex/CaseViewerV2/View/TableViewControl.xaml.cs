@@ -38,8 +38,8 @@ namespace BrideBex.CaseViewerV2.View
                 int numColumns = ((IItemProperties)collection).ItemProperties.Count;
                 int numRows = collection.Count;
                 int startIndex = TableViewGrid.SelectedIndex;
-                // With no selection, the walk is anchored at row 0.
-                if (startIndex < 0) startIndex = 0;
+                // With no selection, the walk is anchored before row 0, so every row is examined.
+                if (startIndex < 0) startIndex = -1;
 
                 // Rows are visited backwards from the one before the selection, wrapping at the
                 // top. The selected row itself is never examined. With 5 rows and row 2 selected:
@@ -47,6 +47,8 @@ namespace BrideBex.CaseViewerV2.View
                 int counter = startIndex - 1; // start 1 less than the current selected index
                 while (true)
                 {
+                    if (counter == startIndex) break;
+
                     if (counter < 0) {
                         
                         // counter has gone out of bounds
@@ -71,7 +73,7 @@ namespace BrideBex.CaseViewerV2.View
                             {
                                 TableViewGrid.SelectedIndex = counter;
                                 TableViewGrid.ScrollIntoView(TableViewGrid.SelectedItem);
-                                break;
+                                return;
                             }
                         }
                     }
