@@ -223,6 +223,7 @@ namespace BrideBex.DataDiagnostics.Views
                 // run before the field changes, or they would be written to the newly selected
                 // diagnostic.
                 CommitAttestation();
+                _updateCommentTimer.Stop();
 
                 _selectedDiagnostic = value;
                 // The exact type is matched, so a subclass of either chart type, or a null
@@ -926,10 +927,10 @@ namespace BrideBex.DataDiagnostics.Views
                 ResultCounts_Add(d);
 
                 // A diagnostic with no result passes every result toggle.
-                if (d.CurrentResult != null && (d.CurrentResult.ResultSummary == ResultType.Failed || d.CurrentResult.ResultSummary == ResultType.NotRun) && !_showFailed) { continue; }
+                if (d.CurrentResult != null && d.CurrentResult.ResultSummary == ResultType.Failed && !_showFailed) { continue; }
                 if (d.CurrentResult != null && d.CurrentResult.ResultSummary == ResultType.Warning && !_showWarning) { continue; }
                 if (d.CurrentResult != null && d.CurrentResult.ResultSummary == ResultType.Passed && !_showPassed) { continue; }
-                if (d.CurrentResult != null && d.CurrentResult.ResultSummary == ResultType.Info && !_showNoResult) { continue; }
+                if (d.CurrentResult != null && (d.CurrentResult.ResultSummary == ResultType.Info || d.CurrentResult.ResultSummary == ResultType.NotLoaded || d.CurrentResult.ResultSummary == ResultType.NotRun) && !_showNoResult) { continue; }
 
                 AttestationCounts_Add(d);
 
@@ -1009,7 +1010,7 @@ namespace BrideBex.DataDiagnostics.Views
             }
             // When every line chart spans a single date, the axis would have zero width. Widening
             // by two months each way turns 1 March to 1 March into 1 January to 1 May.
-            if (EarliestValue == LatestValue)
+            if (EarliestValue != null && EarliestValue == LatestValue)
             {
                 EarliestValue = EarliestValue.Value.AddMonths(-2);
                 LatestValue = LatestValue.Value.AddMonths(2);
