@@ -212,6 +212,7 @@ namespace BrideBex.Tests
         {
             Assert.Throws<InvalidOperationException>(() => CallDb("DeleteLocation", "Data Source=db-server.example;Initial Catalog=CYVAVIK", Guid.NewGuid()));
             Assert.Throws<InvalidOperationException>(() => CallDb("RenameLocation", "Data Source=db-server.example;Initial Catalog=cyvavik_TEST", Guid.NewGuid(), "x"));
+            Assert.Throws<InvalidOperationException>(() => CallDb("DeleteLocation", "Data Source=DB-Server.example,1433;Initial Catalog=CYVAVIK;Connect Timeout=1", Guid.NewGuid()));
             // AddNewRooms swallows the refusal.
             CallDb("AddNewRooms", "Data Source=db-server.example;Initial Catalog=CYVAVIK", 1);
             // Any other database is written to (here it is not there).

@@ -87,7 +87,7 @@ namespace BrideBex.ImportManagerDashboard
                     }
 
                     //Create a module-source row if needed.
-                    string rowSourceSystem = GetNullableColumn<string>(reader, "Source_System");
+                    string rowSourceSystem = GetNullableColumn<string>(reader, "Source_System") ?? string.Empty;
                     // Find works because MonthDetails has the primary key (Module, Source System),
                     // so the values must be passed in that order.
                     DataRow targetRow = output[0].MonthDetails.Rows.Find(new object[] { rowModule, rowSourceSystem });
