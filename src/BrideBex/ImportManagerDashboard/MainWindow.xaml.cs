@@ -121,15 +121,15 @@ public partial class MainWindow : Window {
 
     /// <summary>
     /// SelectionChanged also bubbles up from the ComboBoxes and DataGrids inside the tabs, so this
-    /// handler runs for those too. Metadata is reloaded whenever Organizations is the selected tab
-    /// at that moment.
+    /// handler runs for those too. Metadata is reloaded only when the tab selection itself changes
+    /// to Organizations.
     /// </summary>
     private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e) {
         TabControl tabControl = sender as TabControl;
         TabItem selectedTab = tabControl.SelectedItem as TabItem;
         string header = selectedTab?.Header as string;
 
-        if(header == "Organizations") {
+        if(e.OriginalSource == tabControl && header == "Organizations") {
             DataTable orgMetadata = ViewModel.GetOrganizationMetadata();
             OrganizationMetadataDataGrid.ItemsSource = orgMetadata.DefaultView;
         }
