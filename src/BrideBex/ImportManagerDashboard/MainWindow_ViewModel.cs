@@ -237,6 +237,7 @@ internal class MainWindow_ViewModel : INotifyPropertyChanged {
 
             if (ParseFileWorker.IsBusy) {
                 ParseFileWorker.CancelAsync();
+                return;
             }
 
             ParseFileDataInProgress = true;
@@ -274,7 +275,9 @@ internal class MainWindow_ViewModel : INotifyPropertyChanged {
     /// so it is read only on the non-cancelled path.
     /// </summary>
     private void ParseFileWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-        if (!e.Cancelled) {
+        if (e.Error != null) {
+            MessageBox.Show("Parsing file data failed: " + e.Error.Message);
+        } else if (!e.Cancelled) {
             ParseFileDataResults = e.Result as DataTable;
         }
         // The flag is cleared after a cancelled run as well as after a completed one.
