@@ -174,6 +174,12 @@ internal class Overview_ViewModel : INotifyPropertyChanged {
     }
 
     private void OverviewWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+        if (e.Error != null) {
+            InstanceDatabaseOverviews = null;
+            WorkerInProgress = false;
+            MessageBox.Show("Loading the overview failed: " + e.Error.Message);
+            return;
+        }
         // The first overview is selected by default, and an empty result makes this index throw
         // ArgumentOutOfRangeException.
         CurrentInstanceDatabaseOverview = InstanceDatabaseOverviews[0];
