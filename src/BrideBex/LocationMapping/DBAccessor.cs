@@ -366,9 +366,15 @@ namespace BrideBex.LocationMapping
             String dataSource = sqlBuilder.DataSource;
             String databaseName = sqlBuilder.InitialCatalog;
 
-            // The data source has to match exactly, including case. Only the catalog name is
-            // compared case-insensitively.
-            if (dataSource == "db-server.example" && (databaseName.ToLower() == "cyvavik" || databaseName.ToLower() == "cyvavik_test"))
+            int prefixEnd = dataSource.IndexOf(':');
+            if (prefixEnd >= 0) dataSource = dataSource.Substring(prefixEnd + 1);
+            int portStart = dataSource.IndexOf(',');
+            if (portStart >= 0) dataSource = dataSource.Substring(0, portStart);
+            dataSource = dataSource.Trim();
+
+            // The data source is compared without protocol prefix or port, ignoring case. The
+            // catalog name is also compared case-insensitively.
+            if (string.Equals(dataSource, "db-server.example", StringComparison.OrdinalIgnoreCase) && (databaseName.ToLower() == "cyvavik" || databaseName.ToLower() == "cyvavik_test"))
             {
                 throw new InvalidOperationException("Error - Cannot modify CYVAVIK Central or CYVAVIK Central Test");
             }
