@@ -23,6 +23,7 @@ namespace BrideBex.NSQIP
     private bool currentlyProcessing;
     private bool isSynchronizing;
     private string workbookLocation;
+    private bool importFailed;
 
     //-------------------------------------------------------------------------------------
     /// <summary>
@@ -317,12 +318,16 @@ namespace BrideBex.NSQIP
       // If cancel was requested during synchronization, the file worker is never created.
       if (cancel)
       {
+        IsSynchronizing = false;
+        CurrentlyProcessing = false;
         return;
       }
       // On a sync failure the import stops here, and FileProcessor is not started.
       if (e.Error != null)
       {
         CurrentStep = "Content synchronization failed - Check log file";
+        IsSynchronizing = false;
+        CurrentlyProcessing = false;
         ErrorReportRequest.AlertUser("Content synchronization failed.", LogEventSeverity.Error, e.Error, "NSQIP");
         return;
       }
@@ -394,13 +399,13 @@ namespace BrideBex.NSQIP
     /// <returns>Returns true or false to indicate success.</returns>
     private bool ProcessFormDetails(BackgroundWorker worker)
     {
+      string worksheetName = "formdetails";
+      // One import GUID per sheet ties the initial Log entry to every later UpdateLog for this
+      // sheet. documentId stays null when the sheet has no synchronized document definition.
+      Guid importGuid = Guid.NewGuid();
+      decimal? documentId = null;
       try
       {
-        string worksheetName = "formdetails";
-        // One import GUID per sheet ties the initial Log entry to every later UpdateLog for this
-        // sheet. documentId stays null when the sheet has no synchronized document definition.
-        Guid importGuid = Guid.NewGuid();
-        decimal? documentId = null;
         if (Documents.ContainsKey(worksheetName))
         {
           documentId = Documents[worksheetName].ID;
@@ -506,6 +511,9 @@ namespace BrideBex.NSQIP
         // Returning false stops FileProcessor_DoWork before the remaining sheets and patient
         // matching.
         CyvavikLogging.LogEvent("Failed to import formdetails sheet", LogEventSeverity.Error, ex, "NSQIP");
+        DBAccessor.UpdateLog(workbookLocation, documentId, importGuid, true, "Failed to import the " + worksheetName + " sheet: " + ex.Message);
+        importFailed = true;
+        CurrentStep = "Import failed - Check log file";
         return false;
       }
     }
@@ -521,11 +529,11 @@ namespace BrideBex.NSQIP
     {
       // step records the last stage reached, so the catch log names where the failure happened.
       string step = "Beginning";
+      Guid importGuid = Guid.NewGuid();
+      decimal? documentId = null;
       try
       {
         step = "Finding Sheet";
-        Guid importGuid = Guid.NewGuid();
-        decimal? documentId = null;
         if (Documents.ContainsKey(worksheet.Name))
         {
           documentId = Documents[worksheet.Name].ID;
@@ -641,6 +649,9 @@ namespace BrideBex.NSQIP
       {
         // Returning false here stops the remaining sheets and patient matching.
         CyvavikLogging.LogEvent("Failed to process worksheet " + worksheet.Name + ", failure during" + step, LogEventSeverity.Error, ex, "NSQIP");
+        DBAccessor.UpdateLog(workbookLocation, documentId, importGuid, true, "Failed to import the " + worksheet.Name + " sheet: " + ex.Message);
+        importFailed = true;
+        CurrentStep = "Import failed - Check log file";
         return false;
       }
     }
@@ -701,9 +712,18 @@ namespace BrideBex.NSQIP
     private void FileProcessor_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
       // This also runs after a cancel or a failed sheet, because DoWork returns normally in those
-      // cases. The counter is snapped to the total either way.
-      CurrentStep = "Finished";
-      CurrentRow = TotalRows;
+      // cases. The counter is snapped to the total only when nothing failed and nothing was
+      // cancelled.
+      if (e.Error != null)
+      {
+        CurrentStep = "Import failed - Check log file";
+        ErrorReportRequest.AlertUser("NSQIP import failed.", LogEventSeverity.Error, e.Error, "NSQIP");
+      }
+      else if (!importFailed && !cancel)
+      {
+        CurrentStep = "Finished";
+        CurrentRow = TotalRows;
+      }
       CurrentlyProcessing = false;
     }
 
