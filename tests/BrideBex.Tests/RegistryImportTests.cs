@@ -204,7 +204,7 @@ namespace BrideBex.Tests
 
             Call(viewModel, "FileProcessor_RunWorkerCompleted", null, new RunWorkerCompletedEventArgs(null, null, true));
             Assert.Equal("Cancelled", Get<string>(viewModel, "CurrentStep"));
-            Assert.Equal(20, Get<int>(viewModel, "CurrentRow"));
+            Assert.Equal(8, Get<int>(viewModel, "CurrentRow"));
             Assert.False(Get<bool>(viewModel, "CurrentlyProcessing"));
             Assert.True(Get<bool>(viewModel, "ProcessingFinished"));
         }

@@ -179,8 +179,8 @@ namespace BrideBex.RegistryImport
         protected abstract void FileProcessor_DoWork(object sender, DoWorkEventArgs e);
 
         /// <summary>
-        /// The view model counts as busy from construction. Only FileProcessor_RunWorkerCompleted
-        /// sets CurrentlyProcessing back to false.
+        /// The view model counts as busy from construction. CurrentlyProcessing goes back to false
+        /// when the file processor completes, or when synchronization fails or is cancelled.
         /// </summary>
         protected Progress_ViewModel(int cyvavikRegistryID, string logName)
         {
@@ -245,18 +245,24 @@ namespace BrideBex.RegistryImport
         protected virtual void contentSync_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // On failure the file processor is not started, and IsSynchronizing and
-            // CurrentlyProcessing keep their current values.
+            // CurrentlyProcessing are reset.
             if (e.Error != null)
             {
                 CurrentStep = "Content synchronization failed - Check log file";
                 ErrorReportRequest.AlertUser("Content synchronization failed.", LogEventSeverity.Error, e.Error, logName);
+                IsSynchronizing = false;
+                CurrentlyProcessing = false;
             }
             else
             {
                 // This is checked only when synchronization succeeded. A cancel then returns
                 // before the processor starts, so the processor's completion handler never runs.
                 if (cancel)
+                {
+                    IsSynchronizing = false;
+                    CurrentlyProcessing = false;
                     return;
+                }
 
                 IsSynchronizing = false;
                 CurrentRow = 0;
@@ -299,10 +305,21 @@ namespace BrideBex.RegistryImport
         /// </summary>
         protected virtual void FileProcessor_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            CurrentStep = "Finished";
-            // This snaps to 100% without checking e.Error or e.Cancelled, so a cancelled or failed
-            // run also shows as finished.
-            CurrentRow = TotalRows;
+            // Only a run that neither failed nor was cancelled shows as finished at 100%.
+            if (e.Error != null)
+            {
+                CurrentStep = "File processing failed - Check log file";
+                ErrorReportRequest.AlertUser("File processing failed.", LogEventSeverity.Error, e.Error, logName);
+            }
+            else if (e.Cancelled)
+            {
+                CurrentStep = "Cancelled";
+            }
+            else
+            {
+                CurrentStep = "Finished";
+                CurrentRow = TotalRows;
+            }
             CurrentlyProcessing = false;
         }
 

@@ -147,22 +147,13 @@ namespace BrideBex.STS
         }
 
         /// <summary>
-        /// A failed import is reported to the user, then the window is asked to close.
+        /// The base class reports a failed import to the user; then the window is asked to close.
         /// </summary>
         protected override void FileProcessor_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             base.FileProcessor_RunWorkerCompleted(sender, e);
-            if (e.Cancelled)
-            {
-                CurrentStep = "Cancelled";
-            }
-            else if (e.Error != null)
-            {
-                CurrentStep = "Import failed - Check log file";
-                ErrorReportRequest.AlertUser("The STS import failed: " + e.Error.Message, LogEventSeverity.Error, e.Error, logName);
-                if (CloseRequest != null)
-                    CloseRequest(this, EventArgs.Empty);
-            }
+            if (e.Error != null && CloseRequest != null)
+                CloseRequest(this, EventArgs.Empty);
         }
     }
 }
