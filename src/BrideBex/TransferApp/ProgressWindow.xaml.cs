@@ -369,6 +369,7 @@ namespace BrideBex.TransferApp
                 {
                     // Quite if the worker says to quit
                     if (bgWorker.CancellationPending) return;
+                    if (completedCaseList.Contains(caseID)) return;
 
                     #region Getting the case from DB
                     // Get XML
@@ -537,6 +538,7 @@ namespace BrideBex.TransferApp
                     {
                         // Quite if the worker says to quit
                         if (bgWorker.CancellationPending) return;
+                        if (completedBriList.Contains(caseID)) return;
 
 
                         #region Getting BRI data from DB
@@ -750,6 +752,13 @@ namespace BrideBex.TransferApp
             // Flashes the window once so the end of the run draws attention.
             FlashWindow(helper.Handle, true);
 
+            // An exception thrown out of the worker also counts as a failure
+            if (e.Error != null)
+            {
+                logList.Add(new logItem("Error Type: Critical Error\n" + e.Error.ToString(), LogEventSeverity.Error));
+                hasFailed = true;
+            }
+
             // Stopped due to an error
             if (hasFailed)
             {
@@ -781,12 +790,14 @@ namespace BrideBex.TransferApp
             {
                 // Get a list of all uncompleted cases
                 List<Guid> uncompletedList = workingCaseList.ToList<Guid>();
-                // Cases already marked as sent are removed, so continuing resends only unfinished
-                // ones. Cases waiting in retryCaseList were never completed, so they stay in the
+                // Cases finished in every pass that applies are removed, so continuing resends only
+                // unfinished ones. Cases waiting in retryCaseList were never completed, so they stay in the
                 // list.
-                foreach (Guid currentCase in completedCaseList)
+                foreach (Guid currentCase in workingCaseList)
                 {
-                    uncompletedList.Remove(currentCase);
+                    if ((options.updateBriOnly || completedCaseList.Contains(currentCase))
+                        && (!options.updateBri || completedBriList.Contains(currentCase)))
+                        uncompletedList.Remove(currentCase);
                 }
 
                 // Clear out the uncompleted cases
@@ -815,7 +826,7 @@ namespace BrideBex.TransferApp
                     // total while completedCaseList grows. Rerunning the worker repeats the
                     // location, validation, staff and manifest uploads before the retried cases.
                     // This repeats until a pass produces no retries.
-                    workingCaseList = retryCaseList;
+                    workingCaseList = new BlockingCollection<Guid>(new ConcurrentQueue<Guid>(retryCaseList.Distinct()));
                     retryCaseList = new BlockingCollection<Guid>();
 
                     lock (workerMutex)
