@@ -73,13 +73,13 @@ namespace CaseValidationTool
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // Closing prompts only for a partial set of answers; a committed, fully answered or
-            // untouched form closes silently.
+            // Closing prompts whenever uncommitted answers exist; a committed or untouched form
+            // closes silently.
             if(m_vm.IsCommitted)
             {
                 // Fine to close
             }
-            else if(m_vm.AnyQuestionsAnswered() && !m_vm.AllQuestionsAnswered())
+            else if(m_vm.AnyQuestionsAnswered())
             {
                 MessageBoxResult result = MessageBox.Show("You have uncommitted responses. Are you sure you want to leave this window and discard these answers?", "Unsaved Responses", MessageBoxButton.OKCancel, MessageBoxImage.Exclamation);
 
@@ -94,7 +94,7 @@ namespace CaseValidationTool
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            // Unlike Window_Closing, this prompts whenever any answer exists, even if all are
+            // Like Window_Closing, this prompts whenever any answer exists, even if all are
             // answered.
             if (m_vm.AnyQuestionsAnswered())
             {
