@@ -269,7 +269,7 @@ namespace CaseValidationTool
                 query.CommandTimeout = 180;
 
                 Object result = query.ExecuteScalar();
-                if (result != DBNull.Value)
+                if (result != null && result != DBNull.Value)
                 {
                     startDate = (DateTime)result;
                 }
