@@ -395,8 +395,9 @@ namespace Configurator
 
         private void Grid_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Delete)
+            if (e.Key == Key.Delete && !(e.OriginalSource is TextBox))
             {
+                e.Handled = true;
                 MessageBoxResult result = MessageBox.Show("Are you sure you want to delete selected row(s)?", "Warning", MessageBoxButton.OKCancel);
 
                 if (result == MessageBoxResult.OK)
