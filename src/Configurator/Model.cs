@@ -819,10 +819,10 @@ namespace Configurator
                         (nextRow.Field<DataRowState>("rowStatus") == DataRowState.Added ||
                          nextRow.Field<DataRowState>("rowStatus") == DataRowState.Modified))
                     {
-                        // Written rows move to the mapped view now. Until a commit, isMapped keeps
-                        // its load-time value even after a row is given a concept.
+                        // Written rows with a concept move to the mapped view now. Until a commit,
+                        // isMapped keeps its load-time value even after a row is given a concept.
                         nextRow["rowStatus"] = DataRowState.Unchanged;
-                        nextRow["isMapped"] = true;
+                        nextRow["isMapped"] = nextRow.Field<Decimal>("CYVAVIK_Concept_ID") != 0;
                     }
                 }
 
