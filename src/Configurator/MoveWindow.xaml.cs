@@ -30,8 +30,8 @@ namespace Configurator
         {
             if (!String.IsNullOrEmpty(input_sourceTable.Text))
             {
-                // sourceTable is written before the concept ID is checked, so a rejected OK still
-                // leaves the new table name in the box.
+                // sourceTable is written before the concept ID is checked; a rejected OK clears it
+                // again so the box does not look accepted.
                 _box.sourceTable = input_sourceTable.Text;
             }
             else
@@ -48,12 +48,14 @@ namespace Configurator
                 if (Int32.TryParse(input_detailConceptID.Text, out _box.detailConceptID) == false)
                 {
                     MessageBox.Show("Please enter a integer for detail concept ID.");
+                    _box.sourceTable = null;
                     return;
                 }
 
                 if (_box.detailConceptID <= 0)
                 {
                     MessageBox.Show("For source table of 'iopdatadetails', a detail concept ID must be greater than zero.");
+                    _box.sourceTable = null;
                     return;
                 }
             }
