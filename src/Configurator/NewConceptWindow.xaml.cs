@@ -127,8 +127,8 @@ namespace Configurator
                     if (ConceptIdExists(newConceptId))
                     {
                         (sender as TextBox).Background = new SolidColorBrush(Colors.Red);
-                        // A duplicate ID is still stored below; only the red background and the
-                        // message flag it.
+                        // A duplicate ID is still stored below; the red background and the
+                        // message flag it, and OK refuses it.
                         MessageBox.Show("The id you entered already exists.");
                     }
                     else
@@ -212,6 +212,12 @@ namespace Configurator
             if (!String.IsNullOrEmpty(SelectedConceptType))
             {
                 typeID = _model.GetTypeId(SelectedConceptType);
+            }
+
+            if (!_editMode && (_concept.ConceptId == decimal.MinusOne || ConceptIdExists(_concept.ConceptId)))
+            {
+                MessageBox.Show("Please enter a concept ID that is not already in use.");
+                return;
             }
 
             if (typeID != decimal.MinusOne)
