@@ -129,8 +129,8 @@ namespace DeID_App
                         cmd.Parameters.AddWithValue("case_id", cyvavikCaseID);
                     }
                     cmd.CommandType = CommandType.Text;
-                    cmd.Parameters.AddWithValue("date_from", dateFrom.ToString());
-                    cmd.Parameters.AddWithValue("date_to", dateTo.ToString());
+                    cmd.Parameters.AddWithValue("date_from", dateFrom.Value);
+                    cmd.Parameters.AddWithValue("date_to", dateTo.Value);
 
                     // When the UPDATE comes first, it returns no rows. The reader starts on the
                     // SELECT's result, so column 0 is the case id.
