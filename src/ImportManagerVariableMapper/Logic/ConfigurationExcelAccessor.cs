@@ -57,6 +57,11 @@ namespace ImportManagerVariableMapper.Logic
             foreach (SourceVariable variable in expanded)
             {
                 var matchingRow = FindMappingRow(variable);
+                if (matchingRow < 0)
+                {
+                    // not yet in the sheet, so append it after the last used row
+                    matchingRow = _sheet.GetUsedCellRange(true).Height;
+                }
                 // Every row written here is flagged "True" in the Was Modified column, whether or
                 // not its values differ from what was there.
                 SetRowValue(variable, _sheet, matchingRow, true);
