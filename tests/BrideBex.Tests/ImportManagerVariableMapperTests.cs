@@ -117,12 +117,13 @@ namespace BrideBex.Tests
             var engine = new VariableSearchEngine(new List<SourceVariable>(), concepts, null, null);
             Func<MappingType, string, int[]> filter = (type, search) => engine.FilterCyvavikConcepts(type, search).Select(x => x.Id).ToArray();
 
+            // The first search, with no mapping type, looks through every concept.
+            Assert.Equal(new[] { 3, 5 }, filter(null, "heart rate"));
             Assert.Equal(new[] { 6, 1 }, filter(Vitals, "bp"));
             Assert.Equal(new[] { 1, 6 }, filter(Vitals, "blood pressure"));
             Assert.Equal(new[] { 7 }, filter(Vitals, "cpb"));
             Assert.Equal(new[] { 3 }, filter(Vitals, "heart rate"));
             Assert.Equal(new[] { 1, 3, 6, 7 }, filter(Vitals, null));
-            Assert.Equal(new[] { 3, 5 }, filter(null, "heart rate"));
         }
 
         [Fact]

@@ -143,6 +143,7 @@ namespace ImportManagerVariableMapper.Logic
 
         private List<CyvavikConcept> _intermediateConceptsCache;
         private MappingType _lastMappingTypeConcepts = null;
+        private bool _conceptCacheBuilt = false;
         /// <summary>
         /// Updates the cache of concepts to limit the concepts that are searched against
         /// </summary>
@@ -150,11 +151,12 @@ namespace ImportManagerVariableMapper.Logic
         private void UpdateConceptCache(MappingType type)
         {
             //Update the cache if the mapping type request doesn't match what we have in cache 
-            if (_lastMappingTypeConcepts == type)
+            if (_conceptCacheBuilt && _lastMappingTypeConcepts == type)
                 return; //No changes to cache, use cache
             // The cache is keyed on the MappingType reference; passing the same object again
             // reuses the list built last time.
             _lastMappingTypeConcepts = type;
+            _conceptCacheBuilt = true;
 
             // Rebuilt from a copy so removals never touch _cyvavikConcepts. The loop runs
             // backwards for the same reason as in the variable cache. A null type keeps every
