@@ -87,7 +87,15 @@ namespace ResearchUtility
             // In case they load a new case due to the incomplete case, when the case is loaded
             // it deletes all of the current answers from the screen to populate it with the new one.
             // This sequence of method calls ensures this is not the case.
-            m_vm.SaveCurrentCaseMappings();
+            try
+            {
+                m_vm.SaveCurrentCaseMappings();
+            }
+            catch (SqlException exc)
+            {
+                // The user is told, and the window may still close.
+                ErrorReportRequest.AlertUser("There was an issue saving your changes to the database.", LogEventSeverity.Error, exc, "ResearchUtility");
+            }
             if (!m_vm.IgnoreIncompleteCase())
             {
                 // The user rejected the warning, so the window stays open on the same case.
@@ -117,7 +125,15 @@ namespace ResearchUtility
             // In case they load a new case due to the incomplete case, when the case is loaded
             // it deletes all of the current answers from the screen to populate it with the new one.
             // This sequence of method calls ensures this is not the case.
-            m_vm.SaveCurrentCaseMappings();
+            try
+            {
+                m_vm.SaveCurrentCaseMappings();
+            }
+            catch (SqlException exc)
+            {
+                ErrorReportRequest.AlertUser("There was an issue saving your changes to the database. Please try again.", LogEventSeverity.Error, exc, "ResearchUtility");
+                return;
+            }
             if (!m_vm.IgnoreIncompleteCase())
             {
                 return;
