@@ -72,7 +72,7 @@ namespace ResearchUtility
             if (m_tables.Count == 0)
                 throw new NoColumnsAvailableException("There are no columns compatiable with this utility in the given database.");
             
-            if (m_selectedTable == null)
+            if (m_selectedTable == null || !m_availableColumns.ContainsKey(m_selectedTable))
                 SelectedTable = m_tables[0];
             else
                 SelectedTable = m_selectedTable;
