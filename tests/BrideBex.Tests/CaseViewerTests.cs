@@ -63,20 +63,6 @@ namespace BrideBex.Tests
             return table;
         }
 
-        static object Db(object value) => value ?? DBNull.Value;
-
-        static DataTable Observations(string name, string time, string conceptColumn, params object[][] rows)
-        {
-            var table = Table(name, time + ":DateTime", "AIMS_Value_Text", "AIMS_Value_Numeric:Decimal", "AIMS_Value_Code", "CYVAVIK_Deleted:Int32",
-                              "AIMS_User_Comment", "AIMS_Comment", "CYVAVIK_Concept_ID:Decimal", conceptColumn, "AIMS_Concept_Desc");
-            foreach (var row in rows)
-            {
-                // time, text, numeric, deleted, concept id
-                table.Rows.Add(Db(row[0]), Db(row[1]), Db(row[2]), null, Db(row[3]), "comment", "lab comment", row[4], "SRC" + row[4], "source name");
-            }
-            return table;
-        }
-
         [Fact]
         public void LoadedSetsBecomeLinkedConvertedRecordsAndTheCaseFields()
         {
