@@ -174,9 +174,8 @@ namespace DeID_App
                     {
                         try
                         {
-                            // The character stripped from the front of the record number at step
-                            // 159.
-                            char[] numText = new char[1] { '0' };
+                            // The character stripped from the front of the record number below.
+                            char[] trimChar = new char[1] { '0' };
                             HashSet<string> patientIDs = new HashSet<string>();
 
                             // Each case opens its own connection, because one SqlConnection cannot
@@ -240,7 +239,7 @@ namespace DeID_App
                                             // number written without its zero padding is also
                                             // matched. Example: "000482" becomes "482".
                                             if (!patient_reader.IsDBNull(3))
-                                                patientIDs.Add(patient_reader.GetString(3).TrimStart(numText));
+                                                patientIDs.Add(patient_reader.GetString(3).TrimStart(trimChar));
                                             if (!patient_reader.IsDBNull(5))
                                                 patientIDs.Add(patient_reader.GetString(5).ToUpper());
                                             // From column 3 onward every non-null value is added
@@ -404,8 +403,8 @@ namespace DeID_App
 
                                 // Updating Site Info (Aliases)
                                 SqlDataAdapter aims_Sites = new SqlDataAdapter();
-                                // Site comments are written back by site id only; the select at
-                                // 645 limits them to this case.
+                                // Site comments are written back by site id only; the AIMS_Sites
+                                // select below limits them to this case.
                                 aims_Sites.UpdateCommand = new SqlCommand("UPDATE AIMS_Sites SET AIMS_Site_Comment=@comment WHERE CYVAVIK_Site_ID=@siteID;", conn);
                                 aims_Sites.UpdateCommand.Parameters.Add("@siteID", SqlDbType.UniqueIdentifier).SourceColumn = "CYVAVIK_Site_ID";
                                 aims_Sites.UpdateCommand.Parameters.Add("@comment", SqlDbType.VarChar).SourceColumn = "AIMS_Site_Comment";
@@ -415,7 +414,7 @@ namespace DeID_App
 
                                 // Updating Nsqip Case Info
                                 SqlDataAdapter nsqip_CF = new SqlDataAdapter();
-                                // Every column in the select at 670 is written back, including
+                                // Every column in the NSQIP_Case_Form select below is written back, including
                                 // values the filter left unchanged in a modified row. Each @
                                 // parameter's SourceColumn must name a column present in that
                                 // select.
@@ -823,8 +822,8 @@ namespace DeID_App
                                 nsqip_CF_DT.AcceptChanges();
 
                                 // Indices 1 to 33 are every column after CYVAVIK_NSQIP_Case_ID, in
-                                // the order of the select at 670. A column added to that select
-                                // needs a matching call here and a matching parameter at 299.
+                                // the order of the NSQIP_Case_Form select. A column added to that select
+                                // needs a matching call here and a matching parameter in nsqip_CF's UpdateCommand.
                                 for (int i = 0; i < nsqip_CF_DT.Rows.Count; i++)
                                 {
                                     FilterDataTableRow(ref filter, ref nsqip_CF_DT, i, 1, patientIDs);
