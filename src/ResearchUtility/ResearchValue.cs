@@ -69,7 +69,7 @@ namespace ResearchUtility
             // with another id is chosen.
             if (isInconsistent)
             {
-                m_originalValue = -2147483648;
+                m_originalValue = int.MinValue;
                 m_categoricalValue = null;
             }
             else if (categoricalValue != null)

@@ -285,15 +285,14 @@ namespace ImportManagerVariableMapper.Logic
                     SourceOrganization org = new SourceOrganization();
                     org.Id = orgName.ToLower();
                     org.Name = orgName;
-                    int InstanceId2 = InstanceId;
                     string InstanceName = InstanceId.ToString();
                     // Organizations with different names but the same instance id share one
                     // SourceInstance object.
-                    SourceInstance instance = instances.Find(x => x.Id == InstanceId2);
+                    SourceInstance instance = instances.Find(x => x.Id == InstanceId);
                     if (instance == null)
                     {
                         instance = new SourceInstance();
-                        instance.Id = InstanceId2;
+                        instance.Id = InstanceId;
                         instance.Name = InstanceName;
                         instances.Add(instance);
                     }

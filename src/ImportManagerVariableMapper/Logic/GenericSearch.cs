@@ -159,8 +159,7 @@ namespace ImportManagerVariableMapper.Logic
 
             string initialWord = wordsToUseInPermutations[0];
             wordsToUseInPermutations.RemoveAt(0);
-            var returnValue = GeneratePermutationsHelper(initialWord, wordsToUseInPermutations);
-            return returnValue;
+            return GeneratePermutationsHelper(initialWord, wordsToUseInPermutations);
         }
 
         private static string ConstructSingleString(List<string> input)

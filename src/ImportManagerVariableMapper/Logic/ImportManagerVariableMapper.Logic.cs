@@ -138,7 +138,7 @@ namespace ImportManagerVariableMapper.Logic
                 }
             }
 
-            return initialResult.Cast<CyvavikConcept>().ToList();
+            return initialResult;
         }
 
         private List<CyvavikConcept> _intermediateConceptsCache;
