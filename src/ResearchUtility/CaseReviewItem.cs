@@ -79,26 +79,26 @@ namespace ResearchUtility
                     //The question needs to be cast to a MultiSelect so it can use the MultiSelect Members
                     ReviewQuestionMultiSelect multiSelectQuestion = (ReviewQuestionMultiSelect)singleQuestion;
                     //This is a poor method of determining question equality, but it'll work for now
-                    string typeId = multiSelectQuestion.Question.Substring(0, multiSelectQuestion.Question.IndexOf("_Multiselect_", multiSelectQuestion.Question.IndexOf("->")));
+                    string groupKey = multiSelectQuestion.Question.Substring(0, multiSelectQuestion.Question.IndexOf("_Multiselect_", multiSelectQuestion.Question.IndexOf("->")));
                     // The group key is the column name up to the first "_Multiselect_" that comes
                     // after "->", so both markers must be present. Trailing non-letters are then
                     // trimmed, e.g. "T->Status2_Multiselect_A" gives "T->Status2" and then
                     // "T->Status".
-                    while (!Char.IsLetter(typeId, typeId.Length - 1))
+                    while (!Char.IsLetter(groupKey, groupKey.Length - 1))
                     {
-                        typeId = typeId.Substring(0, typeId.Length - 1);
+                        groupKey = groupKey.Substring(0, groupKey.Length - 1);
                     }
                     // Answers that share a key form one group, because completeness is judged per
                     // group below rather than per answer.
-                    if (!multiSelectGroups.ContainsKey(typeId))
+                    if (!multiSelectGroups.ContainsKey(groupKey))
                     {
                         List<ReviewQuestionMultiSelect> L = new List<ReviewQuestionMultiSelect>();
                         L.Add(multiSelectQuestion);
-                        multiSelectGroups.Add(typeId, L);
+                        multiSelectGroups.Add(groupKey, L);
                     }
                     else
                     {
-                        multiSelectGroups[typeId].Add(multiSelectQuestion);
+                        multiSelectGroups[groupKey].Add(multiSelectQuestion);
                     }
                 }
                 else if (singleQuestion is ReviewEnabler)

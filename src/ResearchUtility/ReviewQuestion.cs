@@ -35,16 +35,16 @@ namespace ResearchUtility
         /// <summary>
         /// Default constructor
         /// </summary>
-        /// <param name="m_researchConnection">The connection to the data source for this table</param>
+        /// <param name="researchConnection">The connection to the data source for this table</param>
         /// <param name="tableName">The exact table name of this question</param>
         /// <param name="question">The exact column name for this question</param>
-        public ReviewQuestion(BrideBex.ConnectionManagement.CyvavikConnection m_researchConnection, string tableName, string question)
+        public ReviewQuestion(BrideBex.ConnectionManagement.CyvavikConnection researchConnection, string tableName, string question)
         {
             // Every question of any kind makes one database round trip here, so loading many
             // questions means many connections.
             this.Question = question;
             this.ShowDisplayQuestion = true;
-            using (SqlConnection sqlConnection = new SqlConnection(m_researchConnection.BuildConnectionString()))
+            using (SqlConnection sqlConnection = new SqlConnection(researchConnection.BuildConnectionString()))
             {
                 sqlConnection.Open();
                 SqlCommand sqlCommand = sqlConnection.CreateCommand();
@@ -111,9 +111,9 @@ namespace ResearchUtility
         /// The answer to the free text section, only valid when the SelectedAnswer has free text. Should be ignored otherwise.
         /// </summary>
         public string FreeTextAnswer { get; set; }
-        public ReviewQuestionSingleSelect(BrideBex.ConnectionManagement.CyvavikConnection m_researchConnection,  
+        public ReviewQuestionSingleSelect(BrideBex.ConnectionManagement.CyvavikConnection researchConnection,  
             string tableName, string question, List<MappingCategory> availableAnswers, MappingCategory answer = null, string freeTextAnswer = null)
-            : base(m_researchConnection, tableName, question)
+            : base(researchConnection, tableName, question)
         {
             this.AvailableAnswers = availableAnswers;
             // A null answer means unanswered: the completeness check lists it, and the save writes
@@ -142,9 +142,9 @@ namespace ResearchUtility
         /// The user inputed text of the free text section, which should only be referenced if AnswerIsTrue is true
         /// </summary>
         public string FreeTextAnswer { get; set; }
-        public ReviewQuestionMultiSelect(BrideBex.ConnectionManagement.CyvavikConnection m_researchConnection,  
+        public ReviewQuestionMultiSelect(BrideBex.ConnectionManagement.CyvavikConnection researchConnection,  
             string tableName, string question, MappingCategory availableAnswer, bool answerIsTrue, string freeTextAnswer)
-            : base(m_researchConnection, tableName, question)
+            : base(researchConnection, tableName, question)
         {
             this.AvailableAnswer = availableAnswer;
             // Each instance is one true/false answer. CaseReviewItem groups instances into one
@@ -170,9 +170,9 @@ namespace ResearchUtility
         /// The selected answer
         /// </summary>
         public MappingCategory SelectedAnswer { get; set; }
-        public ReviewEnabler(BrideBex.ConnectionManagement.CyvavikConnection m_researchConnection,  
+        public ReviewEnabler(BrideBex.ConnectionManagement.CyvavikConnection researchConnection,  
             string tableName, string question, List<MappingCategory> availableAnswers, MappingCategory answer)
-            : base(m_researchConnection, tableName, question)
+            : base(researchConnection, tableName, question)
         {
             this.AvailableAnswers = availableAnswers;
             // Enablers are kept alongside the other questions of a case. An answer with Id 0 makes

@@ -47,7 +47,7 @@ namespace ResearchUtility
         private void OpenMappingWindow()
         {
             Mouse.OverrideCursor = Cursors.Wait;
-            Window ifrm = null;
+            Window editorWindow = null;
             if (m_vm.SelectedColumn.DisplayType == "Column Cleaning")
             {
                 // The categorical table's categories are loaded first, because GetResearchData
@@ -62,7 +62,7 @@ namespace ResearchUtility
                     return;
                 }
 
-                ifrm = new MappingWindow(m_mainConnection, m_researchConnection, values, categories, (ColumnCleaningTableInfo)m_vm.SelectedColumn);
+                editorWindow = new MappingWindow(m_mainConnection, m_researchConnection, values, categories, (ColumnCleaningTableInfo)m_vm.SelectedColumn);
                 
             }
             else if (m_vm.SelectedColumn.DisplayType == "Manual Review")
@@ -76,14 +76,14 @@ namespace ResearchUtility
                 }
                 ManualReviewWindow_ViewModel vm = new ManualReviewWindow_ViewModel(m_researchConnection, m_mainConnection, items,  (CaseReviewTableInfo)m_vm.SelectedColumn);
                 
-                ifrm = new ManualReviewWindow(vm);
+                editorWindow = new ManualReviewWindow(vm);
             }
             else
             {
                 throw new InvalidOperationException("Invalid category column type specified");
             }
             // The new window is shown before this one closes, so an open window remains.
-            ifrm.Show();
+            editorWindow.Show();
             Mouse.OverrideCursor = null;
             Close();
         }
