@@ -50,7 +50,7 @@ namespace Configurator
             _model.MappingGroup_Selected = GroupType.IntraopNoteDetails;
             radioDefault.Visibility = Visibility.Collapsed;
             AutoSelect.Visibility = Visibility.Collapsed;
-            AutoSelect2.Visibility = Visibility.Collapsed;
+            AutoSelectNext.Visibility = Visibility.Collapsed;
             doubleClickLabel.Visibility = Visibility.Collapsed;
             _model.UseDefaultFilter = false;
 

@@ -525,14 +525,14 @@ namespace Configurator
                 else if (sender == Choice_Outcomes)
                 {
                     // Provide sub-selection if we are dealing with the Outcomes mapping group
-                    MovingBox newConcept = new MovingBox();
-                    MoveWindow outcomesSelection = new MoveWindow(newConcept);
+                    MovingBox moveTarget = new MovingBox();
+                    MoveWindow outcomesSelection = new MoveWindow(moveTarget);
                     outcomesSelection.ShowDialog();
 
                     // A null sourceTable means the sub-selection dialog was left without a choice,
                     // so nothing is moved.
-                    if(newConcept.sourceTable != null)
-                        _model.MoveRow(GroupType.Outcomes, newConcept.sourceTable, newConcept.detailConceptID);
+                    if(moveTarget.sourceTable != null)
+                        _model.MoveRow(GroupType.Outcomes, moveTarget.sourceTable, moveTarget.detailConceptID);
                     else
                         return;
                 }
@@ -566,7 +566,7 @@ namespace Configurator
         {
             string message = "This extract will take several minutes. Proceed?";
             // Give a warning on extracts that are known to be lengthy
-            string message2 = "This extract can take several hours to complete. Proceed?";
+            string lengthyExtractMessage = "This extract can take several hours to complete. Proceed?";
 
             // Config database is the source
             string query = "ExtractConcepts_";
@@ -596,12 +596,12 @@ namespace Configurator
             {
                 // Physiologic and Preop get the longer-duration warning; every other extract gets
                 // the generic one below.
-                choice = MessageBox.Show(message2, "Warning", MessageBoxButton.OKCancel, MessageBoxImage.Question);
+                choice = MessageBox.Show(lengthyExtractMessage, "Warning", MessageBoxButton.OKCancel, MessageBoxImage.Question);
                 query += "Physiologic";
             }
             else if (sender == ExtractMenu_Preop)
             {
-                choice = MessageBox.Show(message2, "Warning", MessageBoxButton.OKCancel, MessageBoxImage.Question);
+                choice = MessageBox.Show(lengthyExtractMessage, "Warning", MessageBoxButton.OKCancel, MessageBoxImage.Question);
                 query += "Preop";
             }
             else if (sender == ExtractMenu_ProcedureNotes)
