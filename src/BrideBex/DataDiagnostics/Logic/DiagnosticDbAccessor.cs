@@ -137,15 +137,15 @@ namespace BrideBex.DataDiagnostics.Logic
             List<DiagnosticPriority> input = new List<DiagnosticPriority>();
 
             // The -99 and -98 entries are sentinels and always take the first two positions.
-            DiagnosticPriority _all = new DiagnosticPriority();
-            _all.Id = -99;
-            _all.Name = "(All except Informational)";
-            input.Add(_all);
+            DiagnosticPriority allExceptInformational = new DiagnosticPriority();
+            allExceptInformational.Id = -99;
+            allExceptInformational.Name = "(All except Informational)";
+            input.Add(allExceptInformational);
 
-            DiagnosticPriority _all2 = new DiagnosticPriority();
-            _all2.Id = -98;
-            _all2.Name = "(All)";
-            input.Add(_all2);
+            DiagnosticPriority all = new DiagnosticPriority();
+            all.Id = -98;
+            all.Name = "(All)";
+            input.Add(all);
 
             using (SqlConnection con = new SqlConnection(_connectionString))
             {
@@ -419,10 +419,10 @@ namespace BrideBex.DataDiagnostics.Logic
             // upper fail limit is OverFailThreshold and the upper pass limit is OverPassThreshold.
             // Example with Fail 0.8, Pass 0.9, OverPass 0.98 and OverFail 1.0: 0.75 fails, 0.85
             // warns, 0.95 passes, 0.99 warns and 1.01 fails.
-            double overFailThreshold = diagnostic.FailThreshold ?? double.MinValue;
-            double overPassThreshold = diagnostic.OverFailThreshold ?? double.MaxValue;
-            double underFailThreshold = diagnostic.PassThreshold ?? double.MinValue;
-            double underPassThreshold = diagnostic.OverPassThreshold ?? double.MaxValue;
+            double failThreshold = diagnostic.FailThreshold ?? double.MinValue;
+            double overFailThreshold = diagnostic.OverFailThreshold ?? double.MaxValue;
+            double passThreshold = diagnostic.PassThreshold ?? double.MinValue;
+            double overPassThreshold = diagnostic.OverPassThreshold ?? double.MaxValue;
 
             for (int i = 0; i < result.Data.Count; i++)
             {
@@ -456,11 +456,11 @@ namespace BrideBex.DataDiagnostics.Logic
                     // cannot fail, warn or pass the diagnostic.
                     if (x >= graceTimeStart)
                         continue;
-                    if (y <= overFailThreshold || y > overPassThreshold)
+                    if (y <= failThreshold || y > overFailThreshold)
                     {
                         monthsOOB++;
                     }
-                    else if (y >= underFailThreshold && y <= underPassThreshold)
+                    else if (y >= passThreshold && y <= overPassThreshold)
                     {
                         monthsInLimits++;
                     }
@@ -989,8 +989,8 @@ namespace BrideBex.DataDiagnostics.Logic
 
             }
             // LastValue only grows, ending at the largest bar count seen across institutions.
-            if (output.Data.Count > ((BarChartDiagnostic) d).LastValue)
-                ((BarChartDiagnostic) d).LastValue = output.Data.Count;
+            if (output.Data.Count > d.LastValue)
+                d.LastValue = output.Data.Count;
 
             for (int i = 0; i < output.Data.YValues.Count; i++)
             {
