@@ -31,8 +31,8 @@ namespace BrideBex {
 		/// <param name="sender">Sender object</param>
 		/// <param name="e">Event arguments</param>
 		private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e) {
-			CrashWindow crashWindowee = new CrashWindow(e.Exception);
-			crashWindowee.ShowDialog();
+			CrashWindow crashWindow = new CrashWindow(e.Exception);
+			crashWindow.ShowDialog();
 			// Marking the exception handled stops WPF's default termination. ShowDialog has
 			// already returned, so Shutdown runs only after the user closes the crash window.
 			e.Handled = true;

@@ -41,10 +41,10 @@ public class StatusToBrushConverter : IValueConverter {
             // The adjacent stops at 0.69 and 0.7 give a hard edge, about 70% green and 30% gray,
             // drawn at an angle of 65.5 degrees.
             case Status.CompleteAndAwaitingImport:
-                var linearGradientBrush = new GradientStopCollection();
-                linearGradientBrush.Add(new GradientStop(Colors.LightGreen, 0.69));
-                linearGradientBrush.Add(new GradientStop(Colors.LightGray, 0.7));
-                return new LinearGradientBrush(linearGradientBrush, 65.5);
+                var gradientStops = new GradientStopCollection();
+                gradientStops.Add(new GradientStop(Colors.LightGreen, 0.69));
+                gradientStops.Add(new GradientStop(Colors.LightGray, 0.7));
+                return new LinearGradientBrush(gradientStops, 65.5);
         }
 
         // Statuses with no case, including undefined numbers, are shown white.

@@ -350,16 +350,15 @@ namespace BrideBex.LocationMapping
         {
             // Locations are marked under the Name of the control that handled the command. A
             // control with no name marks nothing.
-            string header = (sender as System.Windows.Controls.Control)?.Name;
-            if (header is null) return;
-            viewModel.MarkSelectedLocations(header);
+            string controlName = (sender as System.Windows.Controls.Control)?.Name;
+            if (controlName is null) return;
+            viewModel.MarkSelectedLocations(controlName);
         }
 
         private void PasteCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             // Paste needs exactly one target location.
-            bool result = viewModel.SelectedLocations.Count == 1;
-            e.CanExecute = result;
+            e.CanExecute = viewModel.SelectedLocations.Count == 1;
         }
 
         private void PasteCommand_Executed(object sender, ExecutedRoutedEventArgs e)

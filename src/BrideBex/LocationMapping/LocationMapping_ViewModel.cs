@@ -260,12 +260,12 @@ namespace BrideBex.LocationMapping
         }
 
         /// <summary>
-        /// header is the Name of the control the copy came from: the unmapped room list marks its
+        /// controlName is the Name of the control the copy came from: the unmapped room list marks its
         /// selected rooms, the tree its selected locations.
         /// </summary>
-        public void MarkSelectedLocations(string header)
+        public void MarkSelectedLocations(string controlName)
         {
-            markedLocations = new List<Location>(header == "UnmappedRoomListBox" ? selectedUnmappedRooms : SelectedLocations.ToList());
+            markedLocations = new List<Location>(controlName == "UnmappedRoomListBox" ? selectedUnmappedRooms : SelectedLocations.ToList());
         }
 
         public void ApplyMarkedLocations()

@@ -540,7 +540,7 @@ namespace BrideBex.NSQIP
         }
         DBAccessor.Log(workbookLocation, documentId, importGuid);
         step = "Checking for Exclusion";
-        int rowIndex, caseIdColumnIndex, patientIdColumnIndex;
+        int rowIndex, caseIdColumnIndex, facilityIdColumnIndex;
         // A sheet marked for exclusion returns true, so the remaining sheets still import. Its
         // cells are added to progress in one step.
         if (Documents.ContainsKey(worksheet.Name) && !Documents[worksheet.Name].ExtractDocument())
@@ -557,14 +557,13 @@ namespace BrideBex.NSQIP
         step = "Finding Case ID";
         //Search for the Case ID column using the first row. Excludes any sheet that does not have a case ID.
         worksheet.Rows[0].Cells.FindText("Case ID", out rowIndex, out caseIdColumnIndex);
-        // patientIdColumnIndex holds the Facility ID column here. Unlike formdetails, these sheets
-        // need only Case ID and Facility ID.
+        // Unlike formdetails, these sheets need only Case ID and Facility ID.
         step = "Finding Patient ID";
         //Search for the Facility ID column using the first row. Excludes any sheet that does not have a facility ID.
-        worksheet.Rows[0].Cells.FindText("Facility ID", out rowIndex, out patientIdColumnIndex);
+        worksheet.Rows[0].Cells.FindText("Facility ID", out rowIndex, out facilityIdColumnIndex);
         step = "Missing ID Check";
         //Check for whether we found the columns.
-        if (caseIdColumnIndex == -1 || patientIdColumnIndex == -1)
+        if (caseIdColumnIndex == -1 || facilityIdColumnIndex == -1)
         {
           // A missing column is logged as an error, but the method still returns true so the other
           // sheets continue.
@@ -573,7 +572,7 @@ namespace BrideBex.NSQIP
           {
             errorMessage = errorMessage + "Case ID, ";
           }
-          if (patientIdColumnIndex == -1)
+          if (facilityIdColumnIndex == -1)
           {
             errorMessage = errorMessage + "Facility ID, ";
           }
@@ -610,7 +609,7 @@ namespace BrideBex.NSQIP
           step = "Skip Incomplete Row Check";
           //if either the case id or the facility id is empty...skip the row.
           if (worksheet.Cells[row.Index, caseIdColumnIndex].ValueType == CellValueType.Null ||
-              worksheet.Cells[row.Index, patientIdColumnIndex].ValueType == CellValueType.Null)
+              worksheet.Cells[row.Index, facilityIdColumnIndex].ValueType == CellValueType.Null)
           {
             worker.ReportProgress(row.AllocatedCells.Count);   // skip because an identifying value is missing in this row 
             continue;
@@ -626,10 +625,10 @@ namespace BrideBex.NSQIP
               // kept.
               if (!Documents.ContainsKey(worksheet.Name) || Documents[worksheet.Name].ExtractColumn(worksheet.Cells[0, cell.Column.Index].Value.ToString()))
               {
-                step = "Row Insertion (" + row.Index + ", " + patientIdColumnIndex + ", " + caseIdColumnIndex + ", " + cell.Column.Index + ")";
+                step = "Row Insertion (" + row.Index + ", " + facilityIdColumnIndex + ", " + caseIdColumnIndex + ", " + cell.Column.Index + ")";
                 // The facility value goes first and the case value second, matching the
                 // formdetails call. The row index is also passed, which formdetails does not do.
-                DBAccessor.InsertData(worksheet.Cells[row.Index, patientIdColumnIndex].Value.ToString(),
+                DBAccessor.InsertData(worksheet.Cells[row.Index, facilityIdColumnIndex].Value.ToString(),
                     worksheet.Cells[row.Index, caseIdColumnIndex].Value.ToString(),
                     worksheet.Name,
                     worksheet.Cells[0, cell.Column.Index].Value.ToString(),

@@ -137,7 +137,7 @@ namespace BrideBex.TransferApp
 		/// </summary>
 		private CyvavikBlindedRecord ConvertCareEvRecord( Spicy.Primitives.BlindedRecord input )
 		{
-			CyvavikBlindedRecord new_recordType = new CyvavikBlindedRecord();
+			CyvavikBlindedRecord blindedRecord = new CyvavikBlindedRecord();
 
 			foreach ( Spicy.Primitives.BlindedIdentifier item in input.Identifiers )
 			{
@@ -150,10 +150,10 @@ namespace BrideBex.TransferApp
 						Similarity = permutation.Similarity
 					} );
 				}
-				new_recordType.Identifiers.Add( newIdentifier );
+				blindedRecord.Identifiers.Add( newIdentifier );
 			}
 
-			return new_recordType;
+			return blindedRecord;
 		}
 
 	}

@@ -554,7 +554,7 @@ namespace BrideBex.CaseViewerV2.Logic
 
         private List<GenericRecord> GetGenericRecords(CaseModel input, bool loadDeletedRecords)
         {
-            var input2                   = new List<GenericRecord>();
+            var records                  = new List<GenericRecord>();
             var noteDictionary           = new Dictionary<Guid, NoteRecord>();
             var preopDictionary          = new Dictionary<Guid, PreopRecord>();
             var uncategorizedObsDictionary = new Dictionary<Guid, UncategorizedObsRecord>();
@@ -661,11 +661,11 @@ namespace BrideBex.CaseViewerV2.Logic
                     // parents still take their details, and deleted details still appear in their
                     // parent's Details.
                     if (!loadDeletedRecords && currentRecord.Deleted ==1) continue;
-                    input2.Add(currentRecord);
+                    records.Add(currentRecord);
                 }
             }
 
-            return input2;
+            return records;
         }
 
         /// <summary>

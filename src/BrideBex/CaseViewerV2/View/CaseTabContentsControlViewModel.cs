@@ -476,21 +476,18 @@ namespace BrideBex.CaseViewerV2.View
                 }
             }
         }
-        private bool _labsContentSelected = false;
-        /// <summary>
-        /// This property uses the _labsContentSelected field.
-        /// </summary>
+        private bool _microContentSelected = false;
         public bool MicroContentSelected
         {
             get
             {
-                return _labsContentSelected;
+                return _microContentSelected;
             }
             set
             {
-                if (_labsContentSelected != value)
+                if (_microContentSelected != value)
                 {
-                    _labsContentSelected = value;
+                    _microContentSelected = value;
                     RaisePropertyChanged(nameof(MicroContentSelected));
                     if (value)
                         UpdateContentAreaSelection();

@@ -263,11 +263,11 @@ namespace BrideBex.CaseViewerV2.View
         /// Removing a record that is not in the cart does nothing, and the display list is left as
         /// it is.
         /// </summary>
-        public void RemoveItemFromCart(GenericRecord itemToAdd)
+        public void RemoveItemFromCart(GenericRecord itemToRemove)
         {
-            if (CartRecords.Contains(itemToAdd))
+            if (CartRecords.Contains(itemToRemove))
             {
-                CartRecords.Remove(itemToAdd);
+                CartRecords.Remove(itemToRemove);
                 DisplayedCartRecords = ConvertRecords(CartRecords, _caseDate);
             }
 

@@ -217,7 +217,7 @@ namespace BrideBex.CaseViewerV2.View.Charting
             // The group button is bound to GroupSelectEnabled, so this only fires for groups that
             // allow group selection.
             ChartGroup group = (ChartGroup)((Button)sender).DataContext;
-            List<GenericRecord> fakeRecord = new List<GenericRecord>();
+            List<GenericRecord> groupRecords = new List<GenericRecord>();
             foreach(ChartItem item in group.Charts)
             {
                 // Charts with null or empty record lists add nothing. A group where every chart is
@@ -227,13 +227,13 @@ namespace BrideBex.CaseViewerV2.View.Charting
                 {
                     continue;
                 }
-                fakeRecord.AddRange(item.OriginalRecords);
+                groupRecords.AddRange(item.OriginalRecords);
             }
             // Records from all charts are merged into one time order. Nullable.Compare puts
             // records with no ListingTime before any dated record. List.Sort is not stable, so
             // records with equal times may come out in any order.
-            fakeRecord.Sort((a, b) => Nullable.Compare<DateTime>(a.ListingTime, b.ListingTime));
-            this.OnChartLabelClicked(fakeRecord);
+            groupRecords.Sort((a, b) => Nullable.Compare<DateTime>(a.ListingTime, b.ListingTime));
+            this.OnChartLabelClicked(groupRecords);
         }
 
         private void ChartGroupClose_Click(object sender, RoutedEventArgs e)

@@ -104,7 +104,7 @@ namespace BrideBex.CaseViewerV2.View.Charting
             }
 
 
-            FastLineRenderableSeries stringSeries = new FastLineRenderableSeries()
+            FastLineRenderableSeries lineSeries = new FastLineRenderableSeries()
             {
                 DataSeries = dataSeries,
                 Stroke = Colors.Blue
@@ -112,7 +112,7 @@ namespace BrideBex.CaseViewerV2.View.Charting
 
 
             // One axis per series. Its Id is the label, so each label should be unique.
-            NumericAxis bcaxis = new NumericAxis()
+            NumericAxis yAxis = new NumericAxis()
             {
                 Height = 50,
                 AxisAlignment = SciChart.Charting.Visuals.Axes.AxisAlignment.Left,
@@ -127,11 +127,11 @@ namespace BrideBex.CaseViewerV2.View.Charting
             };
 
             // Ties the series to the axis created above, by the same label.
-            stringSeries.YAxisId = label;
+            lineSeries.YAxisId = label;
 
 
-            this.DisplaySeries.Add(stringSeries);
-            this.DisplayYAxes.Add(bcaxis);
+            this.DisplaySeries.Add(lineSeries);
+            this.DisplayYAxes.Add(yAxis);
         }
     }
 }
