@@ -234,8 +234,7 @@ namespace BrideBex
 				state[1] = GetCurrentCyvavikConcepts();
 				additionalState = state;
 			}
-			KeyValuePair<string, object> kvp = new KeyValuePair<string, object>(windowName, additionalState);
-			e.Result = kvp;
+			e.Result = new KeyValuePair<string, object>(windowName, additionalState);
 		}
 
 		/// <summary>

@@ -480,7 +480,7 @@ namespace BrideBex.ImportManagerDashboard
                     // Otherwise GetInt64 or GetInt32 throws InvalidCastException.
                     output.Add(new CheckColumnResults((string)reader["Line"],
                         (int)reader.GetInt64(reader.GetOrdinal("Actual_Columns")),
-                        (int)reader.GetInt32(reader.GetOrdinal("Expected_Columns"))));
+                        reader.GetInt32(reader.GetOrdinal("Expected_Columns"))));
                 }
             }
             return output;

@@ -290,7 +290,7 @@ namespace BrideBex.RegistryImport
             {
                 // ProgressPercentage is used as a row increment, not a percentage. Three reports
                 // of 50 give CurrentRow 150.
-                CurrentRow += (int)e.ProgressPercentage;
+                CurrentRow += e.ProgressPercentage;
             }
             else
             {

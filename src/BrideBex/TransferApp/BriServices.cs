@@ -126,8 +126,7 @@ namespace BrideBex.TransferApp {
                 // Without this step an empty string would reach CheckFields and throw.
                 if(item != null) RemoveEmptyStrings(item);
                 if(item != null) {
-                    Field[] fieldsArray = MakeFieldsArray(item);
-                    return fieldsArray;
+                    return MakeFieldsArray(item);
                 }
                 return null;
             }

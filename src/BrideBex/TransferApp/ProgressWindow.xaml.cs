@@ -716,7 +716,7 @@ namespace BrideBex.TransferApp
             }
             else
             {
-                int convertedProgress = (int)eventArgs.ProgressPercentage;
+                int convertedProgress = eventArgs.ProgressPercentage;
                 // ProgressPercentage carries a completed-case count, not a percent. For example,
                 // 25 of 200 gives 2500 / 200 = 12%. casesTotal is above zero here because
                 // StartUpload only starts the worker when it is.

@@ -426,8 +426,8 @@ namespace BrideBex.DataDiagnostics.Logic
 
             for (int i = 0; i < result.Data.Count; i++)
             {
-                var x = (DateTime)result.Data.XValues[i];
-                var y = (Double)result.Data.YValues[i];
+                var x = result.Data.XValues[i];
+                var y = result.Data.YValues[i];
 
                 // NaN marks a month whose value was null in the database, and such a month is not
                 // counted at all.
@@ -985,7 +985,7 @@ namespace BrideBex.DataDiagnostics.Logic
             for (int i = 0; i < output.Data.XValues.Count; i++)
             {
                 // Labels maps each bar's index back to its category text.
-                output.Labels.Add((double)output.Data.XValues[i], (output.Data.Metadata[i] as BarChartLabelPoint)?.Label);
+                output.Labels.Add(output.Data.XValues[i], (output.Data.Metadata[i] as BarChartLabelPoint)?.Label);
 
             }
             // LastValue only grows, ending at the largest bar count seen across institutions.

@@ -59,7 +59,7 @@ namespace BrideBex.CaseViewerV2.View.Charting
 
             
 
-            FontFamily fontFamily = new FontFamily("Segue UI");
+            FontFamily fontFamily = new FontFamily("Segoe UI");
 
             double prevXPos = double.MinValue;
             double CurXWidth = 0;
@@ -78,7 +78,7 @@ namespace BrideBex.CaseViewerV2.View.Charting
             for (int i = 0; i < series.Count; i++)
             {
                 
-                double xPos = (double)xCalc.GetCoordinate(series.XValues[i]);
+                double xPos = xCalc.GetCoordinate(series.XValues[i]);
                 bool isDataPoint = j < xyPointSeries.Count && xyPointSeries.Indexes[j] == i;
                 // A point has room only if it lies past the space reserved by the previous label.
                 // For example, a label at x = 100 with 40px of text reserves max(42, 75) = 75, so
