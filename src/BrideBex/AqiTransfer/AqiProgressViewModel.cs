@@ -422,7 +422,7 @@ namespace BrideBex.AqiTransfer
 
         /// <summary>
         /// Connect and Login run outside the try, so their failures reach the catch in DoWork.
-        /// Upload failures are logged here instead.
+        /// Upload failures are logged here and mark the extract as failed.
         /// </summary>
         private void SubmitFileToAqi()
         {
@@ -439,15 +439,16 @@ namespace BrideBex.AqiTransfer
                 }
                 // The remote name is the part of the local path after the last backslash.
                 client.PutFile(FilePath, FilePath.Substring(FilePath.LastIndexOf('\\') + 1));
+                // The local file is deleted only once the upload succeeded.
+                File.Delete(FilePath);
             }
             catch (Exception ex)
             {
                 CyvavikLogging.LogEvent("The following file failed to transfer to AQI's SFTP server: " + FilePath, LogEventSeverity.Error, ex, LogFileName);
+                ExtractionStatus = AqiExtractionStatus.FatalError;
             }
             finally
             {
-                // The local file is deleted whether or not the upload succeeded.
-                File.Delete(FilePath);
                 client.Disconnect();
             }
         }
